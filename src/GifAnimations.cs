@@ -1,0 +1,16 @@
+namespace CalmeRel
+{
+    /// <summary>
+    /// Values are implicit, so reordering members changes their numbers.
+    /// </summary>
+    public enum GifAnimations
+    {
+        SplashLoading,
+
+        Warning,
+
+        Error,
+
+        NoInternet
+    }
+}

@@ -1,0 +1,12 @@
+namespace CalmeRel
+{
+    public enum WindowsTheme
+    {
+        /// <summary>
+        /// Same order as ApplicationTheme: Light 0, Dark 1.
+        /// </summary>
+        Light,
+
+        Dark
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Linq;
+using System.Management;
+using System.Net.NetworkInformation;
+
+namespace CalmeRel.Wrappers
+{
+    /// <summary>
+    /// Sets DNS through WMI on the adapter configuration whose caption contains the NIC
+    /// description.
+    /// </summary>
+    public class DnsManager
+    {
+        public NetworkInterface Nic { get; private set; }
+
+        public DnsManager(NetworkInterface Nic)
+        {
+            this.Nic = Nic;
+        }
+
+        public bool SetDNS(string Dns1 = null, string Dns2 = null)
+        {
+            try
+            {
+                var networkConfigs = new ManagementClass("Win32_NetworkAdapterConfiguration");
+                var adaptersList = networkConfigs.GetInstances().Cast<ManagementObject>();
+
+                // The first IP-enabled configuration whose caption contains the description is
+                // used. Any exception, such as one from a null caption, makes the method return
+                // false.
+                ManagementObject dnsConfig = adaptersList
+                                .Where(x =>
+                                            (bool)x["IPEnabled"]
+                                            && (x["Caption"] as string).Contains(this.Nic.Description)
+                                            && x.GetMethodParameters("SetDNSServerSearchOrder") != null
+                                      )
+                                .FirstOrDefault();
+
+                if (dnsConfig is not null)
+                {
+                    var setDnsParams = dnsConfig.GetMethodParameters("SetDNSServerSearchOrder");
+                    // Passing both values as null clears the static list, which UnsetDNS relies
+                    // on.
+                    if (Dns1 is null && Dns2 is null)
+                        setDnsParams["DNSServerSearchOrder"] = null;
+                    else
+                        setDnsParams["DNSServerSearchOrder"] = new[] { Dns1, Dns2 };
+                    // The WMI return value is not checked. True only means a matching
+                    // configuration was found and the call did not throw.
+                    dnsConfig.InvokeMethod("SetDNSServerSearchOrder", setDnsParams, null);
+                    return true;
+                }
+            }
+            catch
+            {
+
+            }
+            return false;
+        }
+
+        public bool UnsetDNS()
+        {
+            return SetDNS(null, null);
+        }
+
+        public string[] GetCurrentDns()
+        {
+            try
+            {
+                var ipProps = Nic.GetIPProperties();
+
+                // DNS entries equal to the first gateway address are dropped. With no gateway,
+                // nothing is dropped. Any error returns null.
+                var defaultGateway = ipProps.GatewayAddresses.FirstOrDefault()?.Address.ToString();
+                var dnsList = ipProps.DnsAddresses?.Select(x => x.ToString())
+                    .Where(x => x != defaultGateway)
+                    .ToArray();
+
+                return dnsList;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+    }
+}
