@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
+using CalmeRel.Models;
 
 namespace CalmeRel.Helpers;
 

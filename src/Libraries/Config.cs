@@ -10,15 +10,21 @@ using DeviceId.Encoders;
 using DeviceId.Formatters;
 using System.Collections.Generic;
 using CalmeRel.Models;
+using CalmeRel.Properties;
+using System.Linq;
 
 namespace CalmeRel.Libraries
 {
     public class Config
     {
-        public static String SpreadsheetKey;
-        public static String ApiKey;
+        public static String SpreadsheetKey = Settings.Default.SpreadsheetKey;
+        public static String ApiKey = Settings.Default.ApiKey;
 
-        public static List<ApiEndpoint> BackupApiEndpoints;
+        // The application settings, not code, point the client at its servers.
+        public static List<ApiEndpoint> BackupApiEndpoints = Settings.Default.BackupApiEndpoints
+            .Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+            .Select(url => new ApiEndpoint(url.Trim()))
+            .ToList();
 
         public static Guid DeviceId { get; }
 

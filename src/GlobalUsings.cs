@@ -1,0 +1,2 @@
+// The extension methods of CalmeRel.Extensions serve the whole program.
+global using CalmeRel.Extensions;
