@@ -4,6 +4,8 @@ using System.Windows.Media.Animation;
 using System;
 using System.Threading.Tasks;
 using System.ComponentModel;
+using System.Linq;
+using System.Windows.Media.Effects;
 
 namespace CalmeRel.Controls
 {
@@ -148,6 +150,31 @@ namespace CalmeRel.Controls
         public async void Show()
         {
             await ShowAsync();
+        }
+
+        /// <summary>
+        /// Shows the dialog in the main window's dialog host and completes when it starts closing.
+        /// With hideLastDialog the dialog takes over from the one on screen, which comes back once
+        /// this one closes; without it, it waits in the queue behind that one. The page behind is
+        /// blurred until the last dialog has closed.
+        /// </summary>
+        public Task ShowDialogAsync(bool showBlurredBackground = true, bool dialogCanBeClosed = true, bool hideLastDialog = true)
+        {
+            var host = MainWindow.Instance.DialogHost;
+            var navigator = MainWindow.Instance.Navigator;
+
+            CloseOnClickAway = dialogCanBeClosed;
+            IsForce = hideLastDialog;
+            if (showBlurredBackground)
+                navigator.Effect = new BlurEffect();
+
+            var shown = host.ShowAsync(this);
+            OnClosed += dialog =>
+            {
+                if (!host.Queue.Any())
+                    navigator.Effect = null;
+            };
+            return shown;
         }
 
         public override void OnApplyTemplate()

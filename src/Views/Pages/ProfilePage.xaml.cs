@@ -163,7 +163,7 @@ namespace CalmeRel.Views.Pages
             IsLoading = true;
             var response = await _apiController.GetActiveSessionsAsync(Username);
             IsLoading = false;
-            await MainWindow.SlideViewAsync(new MelreZa.Views.Pages.ActiveSessionsPage(this, response.Result));
+            await MainWindow.SlideViewAsync(new ActiveSessionsPage(this, response.Result));
         }
 
         private async void BtnRenewAccount_Click(object sender, RoutedEventArgs e)
