@@ -76,7 +76,7 @@ namespace CalmeRel
             // An update is offered only while disconnected and only once. UpdateAlreadyShown is
             // shared with the Disconnected branch of progress handling, so whichever path runs
             // first shows the dialog.
-            bool shouldShowUpdate = _connectionService.State == ConnectionStates.Disconnected
+            bool shouldShowUpdate = _connectionService.State == ConnectionStates.Idle
                                     && _softwareUpdateService.SoftwareUpdate != null
                                     && _softwareUpdateService.SoftwareUpdate.IsUpdateAvailable
                                     && !_softwareUpdateService.UpdateAlreadyShown;
@@ -315,8 +315,9 @@ namespace CalmeRel
             catch { }
         }
 
-        private async void Window_Loaded(object sender, RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            FadeView(new SplashScreenPage());
         }
 
         public static void FadeView(FrameworkElement Control)

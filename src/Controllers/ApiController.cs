@@ -25,7 +25,7 @@ namespace CalmeRel.Controllers
             var data = new { username, password, deviceId = Config.DeviceId.ToString(), deviceOs = Config.GetOperatingSystemInfo(), protocol = 1, culture = LanguageManager.CurrentLanguage.Culture.Name, version = Assembly.GetExecutingAssembly().GetName().Version.ToString(), lastSyncDateTime };
             // This call passes no cancellation token, unlike the other requests, and has a
             // 20-second timeout.
-            return await _apiService.PostSecureAsync<ApiRootObject>("v1/windows", data, timeout: TimeSpan.FromSeconds(20));
+            return await _apiService.PostSecureAsync<ApiRootObject>("v1/windows", data, timeOut: TimeSpan.FromSeconds(20));
         }
 
         public async Task<ApiResponse<CaptchaSession>> RequestCaptchaAsync(CancellationToken ct = default)

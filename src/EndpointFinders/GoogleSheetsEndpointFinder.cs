@@ -22,8 +22,8 @@ public class GoogleSheetsEndpointFinder : IEndpointFinder
         // response. The key comes from Config.
         string requestUrl = $"https://docs.google.com/spreadsheets/d/e/{apiKey}/pub?output=csv";
 
-        // The token source is passed through so the fetch can be cancelled.
-        string response = await _flurlService.GetStringAsync(requestUrl, tcs);
+        // The token of the source is passed as ct so the fetch can be cancelled.
+        string response = await _flurlService.GetStringAsync(requestUrl, null, ct: tcs.Token);
 
         return new ApiEndpoint(response);
     }

@@ -14,7 +14,7 @@ public class VPN
         /// <summary>
         /// Protocols this server supports
         /// </summary>
-        [JsonConverter(typeof(StringEnumConverter))]
+        [JsonProperty(ItemConverterType = typeof(StringEnumConverter))]
         public List<VpnProtocols> Protocols { get; set; }
     }
 }

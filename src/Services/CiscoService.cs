@@ -1,4 +1,4 @@
-using CalmeRel.Models.Cisco;
+using static CalmeRel.Models.Cisco;
 using CalmeRel.Properties;
 using CalmeRel.Repositories;
 using CalmeRel.Models;

@@ -58,7 +58,7 @@ namespace CalmeRel.Services
 			var message = Messages.FirstOrDefault(m => m.Id == messageId);
 			if (message != null) Messages.Remove(message);
 
-			_messageRepository.Delete(messageId, notify: false);
+			_messageRepository.Delete(messageId, notifyCollectionUpdated: false);
 
 			OnCollectionUpdated?.Invoke();
 		}

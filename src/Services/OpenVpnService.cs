@@ -1,7 +1,7 @@
 using CalmeRel.Libraries;
 using CalmeRel.Libraries.Wrappers;
 using CalmeRel.Models;
-using CalmeRel.Models.OpenVPN;
+using static CalmeRel.Models.OpenVPN;
 
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Timers;
 using System.Windows;
 using System.Windows.Threading;
@@ -59,6 +60,10 @@ public class ThemeManagerService : IThemeManagerService
         // "ThemeSelectionType" records must already exist in the local store.
         _themeSetting = _localSettingRepository.FindByName<int>("Theme");
         _themeSelectionTypeSetting = _localSettingRepository.FindByName<int>("ThemeSelectionType");
+
+        // The dynamic switch turns at the server's times of day, such as "07:00" and "19:00".
+        DateTime.TryParse(_serverSettingRepository.FindValueByName("LightThemeTime"), CultureInfo.InvariantCulture, DateTimeStyles.None, out _serverLightThemeTime);
+        DateTime.TryParse(_serverSettingRepository.FindValueByName("DarkThemeTime"), CultureInfo.InvariantCulture, DateTimeStyles.None, out _serverDarkThemeTime);
 
         var themeSelectionType = ThemeSelectionType.ManualSwitch;
         ThemeSelectionType = themeSelectionType;

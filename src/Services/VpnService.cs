@@ -1,6 +1,6 @@
 using DotRas;
 using CalmeRel.Models;
-using CalmeRel.Models.VPN;
+using static CalmeRel.Models.VPN;
 using CalmeRel.Properties;
 
 using System;

@@ -186,7 +186,7 @@ public partial class CaptchaModalDialog : ModalDialog, INotifyPropertyChanged
         {
             var CultureFrom = System.Globalization.CultureInfo.GetCultureInfoByIetfLanguageTag("fa-IR");
             var CultureTo = System.Globalization.CultureInfo.GetCultureInfoByIetfLanguageTag("en-US");
-            TextInput = Extensions.ConvertDigitChar(TextInput, CultureFrom, CultureTo);
+            TextInput = Extensions.Extensions.ConvertDigitChar(TextInput, CultureFrom, CultureTo);
         }
 
         // Only Numbers Allowed

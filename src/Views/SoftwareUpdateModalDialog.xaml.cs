@@ -1,4 +1,5 @@
 using Markdig;
+using Markdig.Wpf;
 using CalmeRel.Controls;
 using CalmeRel.Libraries;
 using CalmeRel.Libraries.Models.API;

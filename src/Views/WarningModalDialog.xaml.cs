@@ -1,5 +1,5 @@
 using Markdig;
-using CalmeRel.Business;
+using Markdig.Wpf;
 using CalmeRel.Utils;
 using System;
 using System.Collections.Generic;

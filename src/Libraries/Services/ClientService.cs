@@ -289,8 +289,36 @@ namespace CalmeRel.Libraries.Services
             OnLoggedOut?.Invoke(UserAccount, logoutReason);
         }
 
+        /// <summary>
+        /// Builds the hub connection on the API endpoint with the access token and starts it. A hub
+        /// that can't start now is tried again at the next sync.
+        /// </summary>
         private async Task ReInitializeHubConnectionAsync(string endpointUrl, string accessToken)
         {
+            await StopAndDisposeConnectionAsync();
+
+            _connection = new HubConnectionBuilder()
+                .WithUrl(Flurl.Url.Combine(endpointUrl, "hub"), options => options.AccessTokenProvider = () => Task.FromResult(accessToken))
+                .AddNewtonsoftJsonProtocol()
+                .Build();
+
+            _connection.On<CalmeRel.Models.API.Message>("OnMessageReceived", MessageReceived);
+            _connection.On<CalmeRel.Models.API.Message>("OnFlashMessageReceived", message => OnFlashMessageReceived?.Invoke(message));
+            _connection.On<Link>("OnLinkChanged", LinkChanged);
+            _connection.On<CalmeRel.Libraries.Models.API.Plan>("OnPlanChanged", PlanChanged);
+            _connection.On<CalmeRel.Libraries.Models.API.SoftwareUpdate>("OnSoftwareUpdateChanged", SoftwareUpdateChanged);
+            _connection.On<string>("OnSettingChanged", SettingChanged);
+            _connection.On<string>("OnServerChanged", ServerChanged);
+            _connection.On<string>("OnServiceChanged", ServiceChanged);
+            _connection.Closed += Connection_Closed;
+
+            try
+            {
+                await _connection.StartAsync();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>
@@ -358,7 +386,7 @@ namespace CalmeRel.Libraries.Services
         }
 
         /// <summary>
-        /// Only accounts whose status is Succeed or FirstUse get a stored token and credentials and
+        /// Only accounts whose status is OK or FirstUse get a stored token and credentials and
         /// start the timer. Plans, settings, links and the software update sync for every status.
         /// </summary>
         public async Task<ApiResponse<ApiRootObject>> AuthenticateAndFetchDataAsync()
@@ -384,7 +412,7 @@ namespace CalmeRel.Libraries.Services
             UserAccount = account;
 
             Context.BeginTrans();
-            if (account.Status == IbsngAuthStatus.Succeed || account.Status == IbsngAuthStatus.FirstUse)
+            if (account.Status == IbsngAuthStatus.OK || account.Status == IbsngAuthStatus.FirstUse)
             {
                 _accessToken = account.Token;
 
@@ -434,6 +462,10 @@ namespace CalmeRel.Libraries.Services
             _linkRepository.Sync(data.Links);
             _softwareUpdateRepository.Sync(data.SoftwareUpdate);
             Context.Commit();
+
+            // The hub starts after the first sign-in of a login, and again once it has closed.
+            if (UserLoginState == UserLoginStates.LoggedIn && (_connection == null || _connection.State == HubConnectionState.Disconnected))
+                await ReInitializeHubConnectionAsync(response.Endpoint, _accessToken);
 
             return response;
         }

@@ -9,16 +9,11 @@ using System.Windows;
 using Microsoft.Extensions.Caching.Memory;
 using Newtonsoft.Json.Linq;
 using LiteDB;
-using CalmeRel.Utilities.Extensions.Collections;
-using CalmeRel.Utilities.Extensions.Strings;
 using Flurl.Http;
-using Markdig.Renderers;
-using CalmeRel.Utilities.Http;
 using CalmeRel.Models;
 using System.Security.Policy;
 using CalmeRel.Models.API;
 using System.Windows.Interop;
-using System.Management.Automation.Language;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -72,6 +67,7 @@ namespace CalmeRel.Libraries.Services
             _serviceRepository.OnCollectionUpdated += ServiceRepository_OnCollectionUpdated;
             this.Services = new List<IService>();
             State = ConnectionStates.Idle;
+            Progress = ConnectionProgress.Disconnected;
         }
 
         public async Task ForceDisconnectAllServicesAsync()
@@ -238,7 +234,7 @@ namespace CalmeRel.Libraries.Services
                 foreach (var countryCode in countryCodes)
                 {
                     var servers = entities.Where(s => !s.IsHidden).Where(s => s.CountryCode == countryCode).OrderBy(s => s.OrderIndex);
-                    var country = new Country()
+                    var country = new CalmeRel.Models.Country()
                     {
                         Code = countryCode.ToString(),
                         Name = (string)language.Entries[$"Country_{countryCode}"]
@@ -265,6 +261,7 @@ namespace CalmeRel.Libraries.Services
                         {
                             var tag = tags.FirstOrDefault(t => t.Id == tagId);
                             if (tag == null) continue;
+                            server.Tags.Add(tag);
                         }
 
                         availableServers.Add(server);

@@ -1,4 +1,4 @@
-using CalmeRel.Models.ShadowSocks;
+using static CalmeRel.Models.ShadowSocks;
 using CalmeRel.Repositories;
 using CalmeRel.Services;
 using CalmeRel.Utils;

@@ -1,5 +1,5 @@
 using CalmeRel.Models;
-using CalmeRel.Models.Trojan;
+using static CalmeRel.Models.Trojan;
 using CalmeRel.Repositories;
 using Newtonsoft.Json;
 using Polly;

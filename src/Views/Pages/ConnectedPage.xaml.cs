@@ -205,7 +205,7 @@ public partial class ConnectedPage : UserControl, INotifyPropertyChanged, IDispo
             try
             {
                 var stats = _networkInterface.GetIPv4Statistics();
-                if (stats.GetOperationalStatus() == OperationalStatus.Up)
+                if (stats != null && _networkInterface.OperationalStatus == OperationalStatus.Up)
                     return true;
             }
             catch { }

@@ -4,13 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using CalmeRel.Libraries.Services;
 using CalmeRel.Models;
-using CalmeRel.Helper;
-using CalmeRel.ModelsEntityFramework;
 using CalmeRel.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Markdig;
 using Markdig.Wpf;
-using CalmeRel.ViewModels.Pages;
 
 namespace CalmeRel.Views.Pages
 {

@@ -1,4 +1,3 @@
-using CalmeRel.Libraries.Controls;
 using CalmeRel.Libraries.Services;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;
@@ -246,7 +245,7 @@ namespace CalmeRel.Views.Pages
 
         private async void BtnRecharge_Click(object sender, RoutedEventArgs e)
         {
-            PlansPageState state = IsTestAccount ? PlansPageState.Test : PlansPageState.Plans;
+            PlansPageState state = IsTestAccount ? PlansPageState.Purchase : PlansPageState.Recharge;
 
             PlansPage page = new(this, state);
             await MainWindow.SlideViewAsync(page, false);

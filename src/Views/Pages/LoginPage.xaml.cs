@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 using CalmeRel.Controllers;
 using CalmeRel.Libraries.Models.API;
 using CalmeRel.Libraries.Services;
-using CalmeRel.Localizations;
 using CalmeRel.Models;
 using CalmeRel.Models.API;
 using CalmeRel.Repositories;
@@ -145,7 +144,7 @@ namespace CalmeRel.Views.Pages
 
             IbsngAuthStatus accountStatus = result.Account.Status;
             // Ok and FirstUse are both treated as a successful sign-in.
-            if (accountStatus == IbsngAuthStatus.Ok || accountStatus == IbsngAuthStatus.FirstUse)
+            if (accountStatus == IbsngAuthStatus.OK || accountStatus == IbsngAuthStatus.FirstUse)
             {
                 // Save Login Time
                 _memoryCache.Set("LoginDateTimeTicks", DateTime.Now.Ticks);

@@ -6,12 +6,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Markdig;
+using Markdig.Wpf;
 using Markdig.Syntax;
 using Markdig.Syntax.Inlines;
 using CalmeRel.Extensions;
 using CalmeRel.Models.ViewModels;
 using CalmeRel.Services;
-using CalmeRel.ViewModels.Pages;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace CalmeRel.Views.Pages

@@ -1,12 +1,8 @@
-using CalmeRel.Libraries.Extensions;
 using CalmeRel.Libraries.Models.API;
 using CalmeRel.Libraries.Services;
 using CalmeRel.Repositories;
 using CalmeRel.Services;
 using CalmeRel.Utils;
-using CalmeRel.Utils.Classes;
-using CalmeRel.Utils.Extensions;
-using CalmeRel.Views.Windows;
 using CalmeRel.Wrappers;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;
@@ -164,7 +160,7 @@ namespace CalmeRel.Views.Pages
             }
 
             // Any other status opens the login page, including after the update dialog has run.
-            if (accountStatus is IbsngAuthStatus.Online or IbsngAuthStatus.FirstUse)
+            if (accountStatus is IbsngAuthStatus.OK or IbsngAuthStatus.FirstUse)
             {
                 // Stored as ticks of local time.
                 _memoryCache.Set("LoginDateTimeTicks", DateTime.Now.Ticks);

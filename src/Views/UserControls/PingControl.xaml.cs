@@ -1,6 +1,5 @@
 using CalmeRel.Services;
 using CalmeRel.Utils;
-using CalmeRel.Utils.Serilog;
 using Microsoft.Extensions.DependencyInjection;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

@@ -15,8 +15,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using CalmeRel.Utils;
 using Extensions = CalmeRel.Extensions.Extensions;
-using CalmeRel.Views.UserControls.Dialogs;
-using CalmeRel.Libraries.Enums;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace CalmeRel.Views.UserControls
@@ -134,7 +132,7 @@ namespace CalmeRel.Views.UserControls
             _serverModalDialog!.Close();
             var premiumDialog = new WarningModalDialog(DialogTypes.PremiumAccount,
                 title: "UpgradeToPremiumAccount",
-                description: "PremiumAccountDescription");
+                message: "PremiumAccountDescription");
             await premiumDialog.ShowDialogAsync();
         }
 
