@@ -1,0 +1,54 @@
+using System;
+using CalmeRel.Models;
+using CalmeRel.Models.API;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace CalmeRel.Tests
+{
+    public class ServerJsonTests
+    {
+        // The converters are internal to the program; Mono can't read its friend assemblies, whose
+        // attributes name WPF, so they are made by reflection.
+        private static JsonConverter Converter(string name) =>
+            (JsonConverter)Activator.CreateInstance(typeof(IServer).Assembly.GetType("CalmeRel.Converters." + name), true);
+
+        [Fact]
+        public void ServerListsTakeTheirTypeFromTheProtocolName()
+        {
+            var json = @"{ ""Servers"": {
+                ""OpenVPN"": [ { ""Id"": 1, ""ServiceId"": 1, ""UdpProfile"": ""client"" } ],
+                ""Cisco"": [ { ""Id"": 2, ""Port"": 443, ""Address"": ""host,sni"" } ],
+                ""trojan"": [ { ""Id"": 3, ""Port"": 443 } ] } }";
+
+            var root = JsonConvert.DeserializeObject<ApiRootObject>(json);
+
+            Assert.Equal("client", Assert.IsType<OpenVPN.Server>(Assert.Single(root.Servers.OpenVPN)).UdpProfile);
+            Assert.Equal(443, Assert.IsType<Cisco.Server>(Assert.Single(root.Servers.Cisco)).Port);
+            // No protocol is named "trojan", so that list is skipped.
+            Assert.Empty(root.Servers.Trojan);
+            Assert.Null(root.Servers.VPN);
+        }
+
+        [Fact]
+        public void SingleServerTakesItsTypeFromItsOnlyProperty()
+        {
+            var server = JsonConvert.DeserializeObject<IServer>(@"{ ""ShadowSocks"": { ""Id"": 4, ""ServerPort"": 8388, ""Encryption"": ""aes-256-gcm"" } }", Converter("JsonServerConverter"));
+            var unknown = JsonConvert.DeserializeObject<IServer>(@"{ ""Unknown"": { ""Id"": 5 } }", Converter("JsonServerConverter"));
+
+            Assert.Equal(8388, Assert.IsType<Models.ShadowSocks.Server>(server).ServerPort);
+            Assert.Null(unknown);
+        }
+
+        [Fact]
+        public void ServerWithStateTakesItsTypeFromTheServiceName()
+        {
+            var changed = JsonConvert.DeserializeObject<ServerWithState>(@"{ ""Service"": { ""Name"": ""VPN"" }, ""State"": 4, ""Server"": { ""Id"": 6, ""Protocols"": [ ""IKEv2"" ] } }", Converter("JsonServerWithStateConverter"));
+            var unknown = JsonConvert.DeserializeObject<ServerWithState>(@"{ ""Service"": { ""Name"": ""Unknown"" }, ""State"": 4, ""Server"": { ""Id"": 7 } }", Converter("JsonServerWithStateConverter"));
+
+            Assert.Equal(EntityState.Added, changed.State);
+            Assert.Equal(VpnProtocols.IKEv2, Assert.Single(Assert.IsType<VPN.Server>(changed.Server).Protocols));
+            Assert.Null(unknown);
+        }
+    }
+}
