@@ -61,10 +61,6 @@ public class ThemeManagerService : IThemeManagerService
         _themeSetting = _localSettingRepository.FindByName<int>("Theme");
         _themeSelectionTypeSetting = _localSettingRepository.FindByName<int>("ThemeSelectionType");
 
-        // The dynamic switch turns at the server's times of day, such as "07:00" and "19:00".
-        DateTime.TryParse(_serverSettingRepository.FindValueByName("LightThemeTime"), CultureInfo.InvariantCulture, DateTimeStyles.None, out _serverLightThemeTime);
-        DateTime.TryParse(_serverSettingRepository.FindValueByName("DarkThemeTime"), CultureInfo.InvariantCulture, DateTimeStyles.None, out _serverDarkThemeTime);
-
         var themeSelectionType = ThemeSelectionType.ManualSwitch;
         ThemeSelectionType = themeSelectionType;
 
@@ -111,6 +107,10 @@ public class ThemeManagerService : IThemeManagerService
     {
         // Replaces any running timer, so each elapsed tick re-arms exactly one new timer.
         StopDynamicThemeTimer();
+
+        // The switch turns at the server's times of day, such as "07:00" and "19:00".
+        DateTime.TryParse(_serverSettingRepository.FindValueByName("LightThemeTime"), CultureInfo.InvariantCulture, DateTimeStyles.None, out _serverLightThemeTime);
+        DateTime.TryParse(_serverSettingRepository.FindValueByName("DarkThemeTime"), CultureInfo.InvariantCulture, DateTimeStyles.None, out _serverDarkThemeTime);
 
         // Only hour and minute of the server times are used; the date part is ignored.
         var lightTime = new TimeSpan(_serverLightThemeTime.Hour, _serverLightThemeTime.Minute, 0);

@@ -29,6 +29,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using ApiServer;
+using CalmeRel.Utils;
 using Microsoft.AspNetCore.SignalR;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -67,7 +68,7 @@ async Task Api<TRequest>(HttpContext http, Func<TRequest, object> handle) where 
     TRequest request;
     try
     {
-        request = Json.Deserialize<TRequest>(Crypto.DecryptAes(body.Trim(), apiKey));
+        request = Json.Deserialize<TRequest>(DataProtection.DecryptAes(body.Trim(), apiKey));
     }
     catch (Exception e) when (e is FormatException or ArgumentException or CryptographicException or JsonException)
     {
@@ -80,7 +81,7 @@ async Task Api<TRequest>(HttpContext http, Func<TRequest, object> handle) where 
     }
 
     var reply = Json.Serialize(handle(request));
-    await Results.Text(Crypto.EncryptAes(reply, apiKey), "text/plain", Encoding.UTF8).ExecuteAsync(http);
+    await Results.Text(DataProtection.EncryptAes(reply, apiKey), "text/plain", Encoding.UTF8).ExecuteAsync(http);
 }
 
 static string CallerAddress(HttpContext http)
@@ -159,6 +160,6 @@ async Task<IResult> Admin<T>(HttpContext http, Func<JObject, T> change, Func<T, 
     return Results.Text(Json.Serialize(changed) + "\n", "application/json", Encoding.UTF8);
 }
 
-string Encrypted(object value) => Crypto.EncryptAes(Json.Serialize(value), apiKey);
+string Encrypted(object value) => DataProtection.EncryptAes(Json.Serialize(value), apiKey);
 
 app.Run();

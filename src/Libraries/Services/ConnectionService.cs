@@ -291,14 +291,15 @@ namespace CalmeRel.Libraries.Services
             }
 
             //  if the service is null, or if the selected service is not in the list of services while idle, set service automaticaly.
-            if (Service == null || (!Services.Any(s => s.Id == Service.Id) && State == ConnectionStates.Idle))
+            // Before the first sync has stored both servers and services there is nothing to choose.
+            if (Services.Any() && (Service == null || (!Services.Any(s => s.Id == Service.Id) && State == ConnectionStates.Idle)))
             {
                 SetServiceAutomatically();
             }
 
             // Server reselection also only happens when idle; if the current server is still
             // listed it is kept.
-            if (State == ConnectionStates.Idle)
+            if (Service != null && State == ConnectionStates.Idle)
             {
                 SetServerAutomatically();
             }
