@@ -106,7 +106,7 @@ namespace CalmeRel.Services
 		{
 			var taskStatus = ConnectionTCS.Task.Status;
 
-			if (taskStatus == TaskStatus.Running)
+			if (taskStatus == TaskStatus.WaitingForActivation)
 			{
 				Dispose();
 				Canceled(CancelReason.Unexpected);

@@ -148,7 +148,7 @@ namespace CalmeRel.Services
 		{
 			TaskStatus taskStatus = ConnectionTCS.Task.Status;
 
-			if (taskStatus == TaskStatus.Running)
+			if (taskStatus == TaskStatus.WaitingForActivation)
 			{
 				Dispose();
 				ConnectionTCS.SetCanceled();

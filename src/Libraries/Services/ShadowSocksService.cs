@@ -105,7 +105,7 @@ namespace CalmeRel.Libraries.Services
             // cancel. An exit after it completed counts as a drop.
             switch (ConnectionTCS.Task.Status)
             {
-                case TaskStatus.Running:
+                case TaskStatus.WaitingForActivation:
                     Canceled(CancelReason.Unexpected, null);
                     break;
 

@@ -265,7 +265,7 @@ namespace CalmeRel.Libraries.Services
         }
 
         /// <summary>
-        /// Only a pending (Running) or completed connection reports anything. Any other task status
+        /// Only a pending (WaitingForActivation) or completed connection reports anything. Any other task status
         /// is torn down silently.
         /// </summary>
         private void ProcessExited(object sender, EventArgs e)
@@ -274,7 +274,7 @@ namespace CalmeRel.Libraries.Services
             switch (ConnectionTCS.Task.Status)
             {
                 // if the process is closed while we are still connecting, It means its unexpected.
-                case TaskStatus.Running:
+                case TaskStatus.WaitingForActivation:
                     ConnectionTCS.SetCanceled();
                     Canceled(CancelReason.Unexpected);
                     break;
