@@ -194,6 +194,7 @@ public partial class CaptchaModalDialog : ModalDialog, INotifyPropertyChanged
         // The input is rejected if any character is not an ASCII digit after conversion.
         if (OnlyNumbersAllowed.IsMatch(TextInput))
         {
+            e.Handled = true;
             return;
         }
 
@@ -332,7 +333,7 @@ public partial class CaptchaModalDialog : ModalDialog, INotifyPropertyChanged
         if (response.Error != null)
         {
             if (response.StatusCode.HasValue)
-                ErrorMessage = "ServerError".FromDictionary().Replace("{STATUS_CODE}", response.StatusCode.ToString());
+                ErrorMessage = "ServerErrorWithStatusCode".FromDictionary().Replace("{STATUS_CODE}", response.StatusCode.ToString());
             else
                 ErrorMessage = "InternetError".FromDictionary();
             HasError = true;
