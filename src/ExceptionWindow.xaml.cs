@@ -16,7 +16,7 @@ namespace CalmeRel
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
-            Application.Current.Shutdown();
+            Close();
         }
 
         private void Window_Closed(object sender, EventArgs e)
