@@ -79,7 +79,7 @@ namespace CalmeRel
 
             // Repositories are mostly transient, so each resolve gets a new instance; the
             // singletons here keep state for the whole run.
-            services.AddTransient<IServerRepository, ServerRepository>();
+            services.AddSingleton<IServerRepository, ServerRepository>();
             services.AddTransient<ILocalSettingRepository, LocalSettingRepository>();
             services.AddSingleton<IServerSettingRepository, ServerSettingRepository>();
 
@@ -87,7 +87,7 @@ namespace CalmeRel
             services.AddTransient<IPlanRepository, PlanRepository>();
             services.AddTransient<ILinkRepository, LinkRepository>();
             services.AddTransient<ITagRepository, TagRepository>();
-            services.AddTransient<IMessageRepository, MessageRepository>();
+            services.AddSingleton<IMessageRepository, MessageRepository>();
             services.AddTransient<IEndpointRepository, EndpointRepository>();
             services.AddTransient<IUserRepository, UserRepository>();
             services.AddTransient<ISoftwareUpdateRepository, SoftwareUpdateRepository>();

@@ -43,14 +43,14 @@ namespace CalmeRel.Tests
                     new Setting("Theme", 0) { Id = 7 },
                 });
 
-            services.AddTransient<IServerRepository, ServerRepository>();
+            services.AddSingleton<IServerRepository, ServerRepository>();
             services.AddTransient<ILocalSettingRepository, LocalSettingRepository>();
             services.AddSingleton<IServerSettingRepository, ServerSettingRepository>();
             services.AddSingleton<IServiceRepository, ServiceRepository>();
             services.AddTransient<IPlanRepository, PlanRepository>();
             services.AddTransient<ILinkRepository, LinkRepository>();
             services.AddTransient<ITagRepository, TagRepository>();
-            services.AddTransient<IMessageRepository, MessageRepository>();
+            services.AddSingleton<IMessageRepository, MessageRepository>();
             services.AddTransient<IEndpointRepository, EndpointRepository>();
             services.AddTransient<IUserRepository, UserRepository>();
             services.AddTransient<ISoftwareUpdateRepository, SoftwareUpdateRepository>();
