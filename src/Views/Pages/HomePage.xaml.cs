@@ -180,6 +180,14 @@ namespace CalmeRel.Views.Pages
 
         private void ConnectionService_OnServiceChanged(Services.IService _service)
         {
+            // ConnectionService may raise this from its sync timer or the hub; the page's elements
+            // are only touched on the page's dispatcher.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(() => ConnectionService_OnServiceChanged(_service));
+                return;
+            }
+
             SelectedService = _service;
 
             // The resource key is built from the service name. For a service named "X" it looks up
