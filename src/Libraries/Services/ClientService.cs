@@ -359,7 +359,7 @@ namespace CalmeRel.Libraries.Services
 
         private void PlanChanged(CalmeRel.Libraries.Models.API.Plan plan)
         {
-            _planRepository.Sync(new[] { plan });
+            _planRepository.AddOrUpdate(plan);
 
             OnPlanChanged?.Invoke(plan);
         }
@@ -454,7 +454,7 @@ namespace CalmeRel.Libraries.Services
             {
                 // This call is not awaited, so the commit and the return below go ahead while the
                 // logout is still running.
-                LogoutAsync(LogoutReason.WrongUsernamePassword);
+                LogoutAsync(account.Status == IbsngAuthStatus.ExceededMultiLogin ? LogoutReason.MultiLoginExceeded : LogoutReason.WrongUsernamePassword);
             }
 
             _planRepository.Sync(data.Plans.ToArray());
