@@ -209,7 +209,7 @@ namespace CalmeRel.Services
 			{
 				ErrorOccurred(message);
 			}
-			if (message.Contains("Initialization Sequence Completed"))
+			else if (message.Contains("Initialization Sequence Completed"))
 			{
 				ServiceConnected();
 			}
