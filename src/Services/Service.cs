@@ -128,6 +128,9 @@ namespace CalmeRel.Services
         protected void Connected()
         {
             ConnectionTCS.TrySetResult(true);
+            // A late report after the attempt was canceled or failed changes nothing.
+            if (ConnectionTCS.Task.Status != TaskStatus.RanToCompletion)
+                return;
             Progress = ConnectionProgress.Connected;
             OnConnected?.Invoke();
         }
