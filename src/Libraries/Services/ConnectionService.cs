@@ -314,6 +314,13 @@ namespace CalmeRel.Libraries.Services
 
         public async Task CancelAsync(CancelReason cancelReason)
         {
+            // A service that can't cancel an attempt is ended instead.
+            if (!Service.SupportsCancellation)
+            {
+                await Service.ForceDisconnectAsync();
+                return;
+            }
+
             await Service.CancelAsync(cancelReason);
         }
 

@@ -51,8 +51,8 @@ namespace CalmeRel.Libraries.Services
         /// </summary>
         Task WaitForDisconnectAsync();
         /// <summary>
-        /// For stopping a connect attempt that has not finished; Service.SupportsCancellation says
-        /// whether this is possible.
+        /// For stopping a connect attempt that has not finished; a service whose
+        /// SupportsCancellation is false is ended with its ForceDisconnectAsync.
         /// </summary>
         Task CancelAsync(CancelReason cancelReason);
         Task WaitForCancelAsync();
