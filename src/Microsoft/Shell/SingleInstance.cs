@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
+using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -18,11 +20,30 @@ namespace Microsoft.Shell
         private static Mutex _mutex;
         private static string _pipeName;
         private static CancellationTokenSource _listening;
+        // The elevated copy and a launch from Explorer run under the same user, so that user is
+        // given access to the mutex and the pipe.
+        private static readonly SecurityIdentifier _user = WindowsIdentity.GetCurrent().User;
 
         public static bool InitializeAsFirstInstance(string uniqueName)
         {
             _pipeName = uniqueName + ":" + System.Environment.UserName;
-            _mutex = new Mutex(true, _pipeName, out var firstInstance);
+            var mutexSecurity = new MutexSecurity();
+            mutexSecurity.AddAccessRule(new MutexAccessRule(_user, MutexRights.FullControl, AccessControlType.Allow));
+            _mutex = new Mutex(true, _pipeName, out var firstInstance, mutexSecurity);
+
+            // A restart starts this copy while the old one is still exiting, so it waits for the
+            // old copy to let go of the mutex.
+            if (!firstInstance && CalmeRel.Properties.Settings.Default.IsRestarting)
+            {
+                try
+                {
+                    firstInstance = _mutex.WaitOne();
+                }
+                catch (AbandonedMutexException)
+                {
+                    firstInstance = true;
+                }
+            }
 
             if (firstInstance)
             {
@@ -49,7 +70,9 @@ namespace Microsoft.Shell
         {
             while (!ct.IsCancellationRequested)
             {
-                using var server = new NamedPipeServerStream(_pipeName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                var pipeSecurity = new PipeSecurity();
+                pipeSecurity.AddAccessRule(new PipeAccessRule(_user, PipeAccessRights.FullControl, AccessControlType.Allow));
+                using var server = new NamedPipeServerStream(_pipeName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, pipeSecurity);
                 try
                 {
                     await server.WaitForConnectionAsync(ct);
