@@ -22,12 +22,19 @@ namespace CalmeRel
         /// <summary>
         /// Light when the setting is missing, as Windows treats it.
         /// </summary>
-        public static ApplicationTheme AppTheme
+        public static ApplicationTheme AppTheme => AppsUseLightTheme == 0 ? ApplicationTheme.Dark : ApplicationTheme.Light;
+
+        /// <summary>
+        /// Whether Windows holds an app theme setting at all.
+        /// </summary>
+        public static bool HasAppTheme => AppsUseLightTheme != null;
+
+        private static int? AppsUseLightTheme
         {
             get
             {
                 using var key = Registry.CurrentUser.OpenSubKey(PersonalizeKey);
-                return key?.GetValue("AppsUseLightTheme") is int value && value == 0 ? ApplicationTheme.Dark : ApplicationTheme.Light;
+                return key?.GetValue("AppsUseLightTheme") as int?;
             }
         }
 

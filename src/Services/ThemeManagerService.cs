@@ -29,10 +29,10 @@ public class ThemeManagerService : IThemeManagerService
     public ThemeSelectionType ThemeSelectionType { get; private set; }
 
     /// <inheritdoc />
-    public bool IsDynamicThemeEnabled { get; private set; }
+    public bool IsDynamicThemeEnabled => _serverSettingRepository.FindValueByName("LightThemeTime").HasValue() && _serverSettingRepository.FindValueByName("DarkThemeTime").HasValue();
 
     /// <inheritdoc />
-    public bool IsSystemThemeEnabled { get; private set; }
+    public bool IsSystemThemeEnabled => SystemTheme.HasAppTheme;
 
     #endregion
 
