@@ -47,7 +47,8 @@ namespace CalmeRel.Repositories
             var mapper = new EntityMapper();
             mapper.RegisterType(version => version.ToString(), bson => Version.Parse(bson.AsString));
 
-            var database = new LiteDatabase(new ConnectionString { Filename = options.FilePath, Password = options.Password }, mapper);
+            // Dates come back as UTC, as the server's times (ServerTime) are.
+            var database = new LiteDatabase(new ConnectionString { Filename = options.FilePath, Password = options.Password }, mapper) { UtcDate = true };
             Context.Database = database;
 
             return services.AddSingleton<ILiteDatabase>(database);

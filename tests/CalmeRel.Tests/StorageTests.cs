@@ -167,11 +167,15 @@ namespace CalmeRel.Tests
         {
             var users = _services.Get<IUserRepository>();
             users.Sync(new Account { UserID = 10, GroupName = "1m" });
-            users.Sync(new Account { UserID = 11, GroupName = "Test", GroupCategory = new GroupCategory { Id = 2, Name = "Test" } });
+            var expiry = new DateTime(2030, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+            users.Sync(new Account { UserID = 11, GroupName = "Test", GroupCategory = new GroupCategory { Id = 2, Name = "Test" }, ExpiryDate = expiry });
             var account = users.GetUserAccount();
             Assert.Single(users.All());
             Assert.Equal(1, account.Id);
             Assert.Equal(2, account.GroupCategory.Id);
+            // Days left subtracts the stored expiry from the server's UTC time.
+            Assert.Equal(DateTimeKind.Utc, account.ExpiryDate.Value.Kind);
+            Assert.Equal(expiry, account.ExpiryDate.Value);
 
             var updates = _services.Get<ISoftwareUpdateRepository>();
             updates.Sync(new SoftwareUpdate { Version = new Version(1, 2, 3), MinSupportedVersion = new Version(1, 0, 0), Url = "https://example.com/setup.msi" });
