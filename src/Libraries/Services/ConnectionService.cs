@@ -14,6 +14,7 @@ using CalmeRel.Models;
 using System.Security.Policy;
 using CalmeRel.Models.API;
 using System.Windows.Interop;
+using System.Management.Automation.Language;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Microsoft.AspNetCore.SignalR.Client;
