@@ -4,13 +4,11 @@
 using System;
 using System.Net;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace DotRas
 {
     public enum RasUpdateCredential
     {
-        None,
         User,
     }
 
@@ -18,8 +16,7 @@ namespace DotRas
     {
         private const int RemoteAccessUnavailable = 711;
 
-        private CancellationTokenSource _cancel;
-        private bool _disposed;
+        private bool _cancelled;
 
         public event EventHandler<DialCompletedEventArgs> DialCompleted;
 
@@ -33,77 +30,31 @@ namespace DotRas
 
         public string PhoneBookPath { get; set; }
 
-        /// <summary>Milliseconds a dial may take before it completes as timed out; 0 or less waits without limit.</summary>
-        public int Timeout { get; set; } = System.Threading.Timeout.Infinite;
+        public int Timeout { get; set; }
 
-        public bool IsBusy => _cancel != null;
+        public bool IsBusy { get; private set; }
 
         public RasHandle DialAsync()
         {
-            if (_disposed)
-                throw new ObjectDisposedException(nameof(RasDialer));
-            if (IsBusy)
-                throw new InvalidOperationException("A dial is already in progress.");
-            if (string.IsNullOrEmpty(EntryName))
-                throw new InvalidOperationException("No entry name was given.");
-
-            var handle = new RasHandle();
-            var cancel = new CancellationTokenSource();
-            var context = SynchronizationContext.Current;
-            _cancel = cancel;
-
-            Task.Run(async () =>
+            IsBusy = true;
+            _cancelled = false;
+            (SynchronizationContext.Current ?? new SynchronizationContext()).Post(_ =>
             {
-                Task<Exception> dial = Task.Run(Dial);
-                bool timedOut;
-                using (var wait = CancellationTokenSource.CreateLinkedTokenSource(cancel.Token))
-                {
-                    timedOut = await Task.WhenAny(dial, Task.Delay(Timeout > 0 ? Timeout : System.Threading.Timeout.Infinite, wait.Token)) != dial && !cancel.IsCancellationRequested;
-                    wait.Cancel();
-                }
-                Exception error = dial.IsCompleted ? dial.Result : null;
-                var args = new DialCompletedEventArgs(
-                    connected: !timedOut && !cancel.IsCancellationRequested && error == null,
-                    timedOut: timedOut,
-                    error: cancel.IsCancellationRequested ? null : error,
-                    cancelled: cancel.IsCancellationRequested);
+                IsBusy = false;
+                var error = _cancelled ? null : new RasDialException(RemoteAccessUnavailable, "Remote access dialing is not available on this system.");
+                DialCompleted?.Invoke(this, new DialCompletedEventArgs(connected: false, timedOut: false, error: error, cancelled: _cancelled));
+            }, null);
 
-                if (context != null)
-                    context.Post(_ => Complete(handle, cancel, args), null);
-                else
-                    Complete(handle, cancel, args);
-            });
-
-            return handle;
+            return new RasHandle();
         }
 
         public void DialAsyncCancel()
         {
-            _cancel?.Cancel();
+            _cancelled = true;
         }
 
         public void Dispose()
         {
-            DialAsyncCancel();
-            _disposed = true;
-        }
-
-        // Dialing itself: gives the error that ended it, or null once connected.
-        private static Exception Dial()
-        {
-            return new RasDialException(RemoteAccessUnavailable, "Remote access dialing is not available on this system.");
-        }
-
-        private void Complete(RasHandle handle, CancellationTokenSource cancel, DialCompletedEventArgs args)
-        {
-            if (_cancel == cancel)
-                _cancel = null;
-
-            if (args.Connected)
-                RasConnection.Open(EntryName, handle);
-
-            if (!_disposed)
-                DialCompleted?.Invoke(this, args);
         }
     }
 

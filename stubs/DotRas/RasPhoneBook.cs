@@ -98,13 +98,11 @@ namespace DotRas
 
     public enum RasVpnStrategy
     {
-        Default,
         IkeV2Only,
     }
 
     public enum RasEncryptionType
     {
-        None,
         RequireMax,
     }
 }

@@ -1,8 +1,7 @@
 // Stand-in for v2rayN's configuration handlers (v2rayN.Handler): LoadConfig completes the settings
-// given (nothing is read from disk), and GenerateClientConfig writes the v2ray client JSON: a SOCKS and
+// given (nothing is read from disk), and GenerateClientConfig builds the v2ray client JSON: a SOCKS and
 // an HTTP inbound on 127.0.0.1 and a Trojan outbound to the server.
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -23,10 +22,7 @@ namespace v2rayN.Handler
         {
             config = config ?? new Config();
             config.vmess = config.vmess ?? new System.Collections.Generic.List<VmessItem>();
-            if (config.index < 0 || config.index >= config.vmess.Count)
-                config.index = config.vmess.Count > 0 ? 0 : -1;
-            if (config.localPort <= 0)
-                config.localPort = FindFreePortPair();
+            config.SocksPort = FindFreePortPair();
             Current = config;
         }
 
@@ -38,7 +34,6 @@ namespace v2rayN.Handler
                 LoadConfig(ref config);
             if (!config.vmess.Contains(item))
                 config.vmess.Add(item);
-            config.index = config.vmess.IndexOf(item);
         }
 
         // The first pair of free loopback ports from 10808 on, for the SOCKS and HTTP inbounds.
@@ -74,8 +69,8 @@ namespace v2rayN.Handler
     public static class V2rayConfigHandler
     {
         /// <summary>
-        /// Builds the client config for node into clientConfig, and also writes it to fileName when one is
-        /// given. Returns 0 on success, or -1 with the reason in msg.
+        /// Builds the client config for node into clientConfig; fileName is not used. Returns 0 on
+        /// success, or -1 with the reason in msg.
         /// </summary>
         public static int GenerateClientConfig(VmessItem node, string fileName, out string msg, out string clientConfig)
         {
@@ -106,7 +101,7 @@ namespace v2rayN.Handler
                         {
                             ["tag"] = "socks",
                             ["listen"] = "127.0.0.1",
-                            ["port"] = config.localPort,
+                            ["port"] = config.SocksPort,
                             ["protocol"] = "socks",
                             ["settings"] = new JObject { ["auth"] = "noauth", ["udp"] = true },
                             ["sniffing"] = Sniffing(),
@@ -125,8 +120,6 @@ namespace v2rayN.Handler
                 };
 
                 clientConfig = root.ToString(Formatting.Indented);
-                if (fileName != null)
-                    File.WriteAllText(fileName, clientConfig);
 
                 msg = "The client configuration was generated.";
                 return 0;

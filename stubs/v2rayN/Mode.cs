@@ -1,5 +1,5 @@
 // Stand-in for v2rayN's settings model (v2rayN.Mode): the client settings and one server with its
-// transport. The local SOCKS inbound listens on localPort and the HTTP inbound on the port after it.
+// transport. The local SOCKS inbound listens on SocksPort and the HTTP inbound on the port after it.
 using System.Collections.Generic;
 
 namespace v2rayN.Mode
@@ -16,7 +16,6 @@ namespace v2rayN.Mode
 
     public enum ESysProxyType
     {
-        ForcedClear,
         ForcedChange,
     }
 
@@ -24,15 +23,12 @@ namespace v2rayN.Mode
     {
         public List<VmessItem> vmess { get; set; }
 
-        /// <summary>Position in vmess of the default server, or -1.</summary>
-        public int index { get; set; } = -1;
-
-        /// <summary>Local SOCKS port; the HTTP inbound uses the next port. 0 lets LoadConfig choose.</summary>
-        public int localPort { get; set; }
-
         public ESysProxyType sysProxyType { get; set; }
 
-        internal int HttpPort => localPort + 1;
+        /// <summary>Local SOCKS port, chosen by LoadConfig; the HTTP inbound uses the next port.</summary>
+        internal int SocksPort { get; set; }
+
+        internal int HttpPort => SocksPort + 1;
     }
 
     public class VmessItem

@@ -9,7 +9,7 @@ namespace v2rayN.Handler
     {
         public static void UpdateSysProxy(Config config, bool forceDisable)
         {
-            if (forceDisable || config.sysProxyType == ESysProxyType.ForcedClear)
+            if (forceDisable)
                 ResetIEProxy();
             else
                 WinInetProxy.Set("127.0.0.1:" + config.HttpPort);
