@@ -90,6 +90,10 @@ namespace CalmeRel.Services
                     return reply;
             }
 
+            // With no sheet key set there is no sheet to ask.
+            if (Config.SpreadsheetKey.IsNullOrEmpty())
+                return reply ?? new ApiResponse<string> { Error = new InvalidOperationException("No API endpoint is set.") };
+
             try
             {
                 var found = await _endpointFinder.GetAsync(CancellationTokenSource.CreateLinkedTokenSource(ct));
