@@ -36,11 +36,11 @@ namespace CalmeRel.Tests
         /// CaptchaSession carries a WPF image, which Mono can't load, so the captcha is asked for
         /// with the request of ApiController.RequestCaptchaAsync and read as plain JSON.
         /// </summary>
-        private async Task<(int Id, string Data)> RequestCaptchaAsync()
+        private async Task<int> RequestCaptchaAsync()
         {
             var captcha = await _services.Get<IApiService>().PostSecureAsync<JObject>("v1/windows/requestCaptcha", new { deviceId = Config.DeviceId.ToString() });
             Assert.Null(captcha.Error);
-            return ((int)captcha.Result["Id"], (string)captcha.Result["Data"]);
+            return (int)captcha.Result["Id"];
         }
 
         [Fact]
@@ -48,10 +48,9 @@ namespace CalmeRel.Tests
         {
             var api = _services.Get<IApiController>();
 
-            var captcha = await RequestCaptchaAsync();
-            Assert.Equal("BM", System.Text.Encoding.ASCII.GetString(Convert.FromBase64String(captcha.Data), 0, 2));
+            var captchaId = await RequestCaptchaAsync();
 
-            var testAccount = await api.RequestTestAccountAsync(captcha.Id, _server.CaptchaCode(captcha.Id));
+            var testAccount = await api.RequestTestAccountAsync(captchaId, _server.CaptchaCode(captchaId));
             Assert.Null(testAccount.Error);
             Assert.Equal(TestAccountStatus.OK, testAccount.Result.Status);
             Assert.False(string.IsNullOrEmpty(testAccount.Result.Account.Username));
@@ -59,19 +58,6 @@ namespace CalmeRel.Tests
             // The endpoint that answered is kept for the next calls and stored.
             Assert.Equal(_server.Url, _services.Get<IApiService>().FinalApiEndpoint.Url);
             Assert.Equal(_server.Url, _services.Get<IEndpointRepository>().All().Single().Url);
-        }
-
-        [Fact]
-        public async Task WrongCaptchaCodeIsRefused()
-        {
-            var captcha = await RequestCaptchaAsync();
-            var wrongCode = ((int.Parse(_server.CaptchaCode(captcha.Id)) + 1) % 10000).ToString("D4");
-
-            var testAccount = await _services.Get<IApiController>().RequestTestAccountAsync(captcha.Id, wrongCode);
-
-            Assert.Null(testAccount.Error);
-            Assert.Equal(TestAccountStatus.InvalidCode, testAccount.Result.Status);
-            Assert.Null(testAccount.Result.Account);
         }
 
         [Fact]

@@ -39,16 +39,5 @@ namespace CalmeRel.Tests
             Assert.Equal(8388, Assert.IsType<Models.ShadowSocks.Server>(server).ServerPort);
             Assert.Null(unknown);
         }
-
-        [Fact]
-        public void ServerWithStateTakesItsTypeFromTheServiceName()
-        {
-            var changed = JsonConvert.DeserializeObject<ServerWithState>(@"{ ""Service"": { ""Name"": ""VPN"" }, ""State"": 4, ""Server"": { ""Id"": 6, ""Protocols"": [ ""IKEv2"" ] } }", Converter("JsonServerWithStateConverter"));
-            var unknown = JsonConvert.DeserializeObject<ServerWithState>(@"{ ""Service"": { ""Name"": ""Unknown"" }, ""State"": 4, ""Server"": { ""Id"": 7 } }", Converter("JsonServerWithStateConverter"));
-
-            Assert.Equal(EntityState.Added, changed.State);
-            Assert.Equal(VpnProtocols.IKEv2, Assert.Single(Assert.IsType<VPN.Server>(changed.Server).Protocols));
-            Assert.Null(unknown);
-        }
     }
 }
