@@ -191,7 +191,7 @@ namespace CalmeRel.Controls
                 }
                 else
                 {
-                    Queue.Insert(0, modalDialog);
+                    Queue.Add(modalDialog);
                 }
             }
 

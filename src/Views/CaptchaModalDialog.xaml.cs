@@ -202,6 +202,7 @@ public partial class CaptchaModalDialog : ModalDialog, INotifyPropertyChanged
         // Assigning rather than appending keeps a single digit per box. Typing into a filled box
         // replaces its digit.
         TxtBox.Text = TextInput.ToString();
+        e.Handled = true;
         var NextTextBox = GridCaptchaTextContainer.Children
                     .OfType<TextBox>()
                     .FirstOrDefault(TxtBox => Convert.ToInt32(TxtBox.Tag) == NextIndex);

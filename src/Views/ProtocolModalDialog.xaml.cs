@@ -31,6 +31,7 @@ namespace CalmeRel.Views
 
             _connectionService = App.ServiceProvider.GetService<IConnectionService>()!;
             _connectionService.OnReInitialized += ConnectionService_OnReInitialized;
+            OnClosed += _ => _connectionService.OnReInitialized -= ConnectionService_OnReInitialized;
 
             ProtocolItems = new();
             // This runs before InitializeComponent. The items are filled in later, through the

@@ -51,7 +51,7 @@ namespace CalmeRel.Commands.LoginPageCommands
             else
                 _refreshSpinAnimation.Resume();
 
-            await RequestCaptchaAsync().ConfigureAwait(false);
+            await RequestCaptchaAsync();
 
             // Pause rather than Stop keeps the spin position, so the next Resume continues from
             // there.

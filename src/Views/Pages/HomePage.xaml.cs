@@ -239,13 +239,14 @@ namespace CalmeRel.Views.Pages
         #region Destructor
 
         /// <summary>
-        /// This removes the connection service handlers so the service no longer calls into this
-        /// page. The message service handler is left attached.
+        /// This removes the connection and message service handlers so the services no longer
+        /// call into this page.
         /// </summary>
         public void Dispose()
         {
             _connectionService.OnServiceChanged -= ConnectionService_OnServiceChanged;
             _connectionService.OnServerChanged -= ConnectionService_OnServerChanged;
+            _messageService.OnCollectionUpdated -= MessageService_OnCollectionUpdated;
             Instance = null!;
         }
 

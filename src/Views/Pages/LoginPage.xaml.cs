@@ -69,7 +69,7 @@ namespace CalmeRel.Views.Pages
         private async void btnLogin_Click(object sender, RoutedEventArgs e)
         {
             var username = TxtUsername.Text.Trim().ToLower();
-            var password = TxtPassword.Password.Trim().ToLower();
+            var password = TxtPassword.Password;
             // Retry inside LoginAsync reuses these values, so edits made to the boxes while an
             // error dialog is open are not sent.
             await LoginAsync(username, password);
@@ -77,8 +77,8 @@ namespace CalmeRel.Views.Pages
 
         private async Task LoginAsync(string username, string password)
         {
-            // The check runs after trimming, so whitespace-only input counts as empty and no
-            // request is made.
+            // The username is trimmed, so a whitespace-only username counts as empty and no
+            // request is made; the password is sent as typed.
             if(username == String.Empty || password == string.Empty)
             {
                 WarningModalDialog dialog = new WarningModalDialog(DialogTypes.Warning, "Warning", "EnterUsernamePassword");

@@ -101,7 +101,7 @@ namespace CalmeRel.Views.Pages
             Plan = account.GroupCategory.Name;
 
             // ConnectionIsIdle is still false at this point, so a test account starts with
-            // password change off. Any other account always has it on.
+            // password change off until the page has loaded. Any other account always has it on.
             IsChangePasswordEnabled = !IsTestAccount || ConnectionIsIdle;
 
             InitializeComponent();
@@ -134,6 +134,7 @@ namespace CalmeRel.Views.Pages
             // reacting to connection progress.
             _connectionService.OnProgressChanged += ConnectionService_OnProgressChanged;
             ConnectionIsIdle = _connectionService.State == ConnectionStates.Idle;
+            IsChangePasswordEnabled = ConnectionIsIdle || !IsTestAccount;
         }
 
         private void ConnectionService_OnProgressChanged(ConnectionProgress connectionProgress)

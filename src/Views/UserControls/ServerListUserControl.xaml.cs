@@ -66,9 +66,10 @@ namespace CalmeRel.Views.UserControls
             _serverModalDialog = serverModalDialog;
             _tagRepository = App.ServiceProvider.GetService<ITagRepository>()!;
             _connectionService = App.ServiceProvider.GetService<IConnectionService>()!;
-            // The handler stays subscribed after this control goes away, so the connection service
-            // keeps the control reachable.
+            // The handler is removed when the dialog closes, so the connection service does not
+            // keep the control reachable.
             _connectionService.OnReInitialized += ConnectionService_OnReInitialized;
+            serverModalDialog.OnClosed += _ => _connectionService.OnReInitialized -= ConnectionService_OnReInitialized;
             _localSettingRepository = App.ServiceProvider.GetService<ILocalSettingRepository>()!;
             _clientService = App.ServiceProvider.GetService<IClientService>()!;
             _userManagerService = App.ServiceProvider.GetService<IUserManagerService>()!;
