@@ -27,10 +27,14 @@ namespace CalmeRel.Converters
             if (type == null)
                 return null;
 
-            // Clearing the converters keeps ToObject from calling back into this converter, which
-            // reports CanConvert true for every type, and so avoids endless recursion.
-            serializer.Converters.Clear();
+            // Taking this converter out while ToObject runs keeps it from calling back into this
+            // converter, which reports CanConvert true for every type, and so avoids endless
+            // recursion; it is put back for the caller's later values.
+            int index = serializer.Converters.IndexOf(this);
+            serializer.Converters.Remove(this);
             var server = (Models.IServer)serverData.ToObject(type, serializer);
+            if (index >= 0)
+                serializer.Converters.Insert(index, this);
 
             return server;
         }

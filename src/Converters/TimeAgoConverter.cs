@@ -40,17 +40,16 @@ public class TimeAgoConverter : IValueConverter
         if (ts.TotalMinutes < 60)
             return $"{minuteDiff} {Translate("Minutes")} {Translate("Ago")}";
 
-        // This is checked before the 48-hour rule, so any time on the same calendar date reads as
-        // Today.
+        // Today and Yesterday go by calendar date.
         if (dt.Date == now.Date) //today
             return Translate("Today") + " " + Translate("At") + " " + $"{dt:t}";
 
-        if (ts.TotalHours < 48)
+        if (dt.Date == now.Date.AddDays(-1))
             return Translate("Yesterday") + " " + Translate("At") + " " + $"{dt:t}";
 
         if (ts.TotalDays <= 7) //last week
         {
-            string day = culture.DateTimeFormat.GetDayName(dt.DayOfWeek);
+            string day = cu.DateTimeFormat.GetDayName(dt.DayOfWeek);
             return day + " " + Translate("At") + " " + $"{dt:t}";
         }
 

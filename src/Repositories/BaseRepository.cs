@@ -62,8 +62,8 @@ namespace CalmeRel.Repositories
             var insertedCount = Collection.InsertBulk(entities);
             Commit();
 
-            // A single inserted row never raises the event; it needs more than one.
-            if (notifyCollectionUpdated && insertedCount > 1)
+            // The event is raised once when at least one row was inserted.
+            if (notifyCollectionUpdated && insertedCount > 0)
                 OnCollectionUpdated?.Invoke();
         }
 
@@ -128,8 +128,8 @@ namespace CalmeRel.Repositories
 
         public virtual bool Delete(long? id, bool notifyCollectionUpdated = false)
         {
-            // A null id is passed on as a null key, which finds nothing, so false comes back.
-            var item = Collection.FindById(id.HasValue ? (BsonValue)id.Value : null);
+            // A null id finds nothing, so false comes back.
+            var item = FindById(id);
             if (item is null) return false;
 
             var result = Collection.Delete(item.Id.HasValue ? (BsonValue)item.Id.Value : null);

@@ -38,6 +38,11 @@ namespace CalmeRel.Tests
 
             Assert.Equal(8388, Assert.IsType<Models.ShadowSocks.Server>(server).ServerPort);
             Assert.Null(unknown);
+
+            // A serializer that holds the converter reads one server after another.
+            var serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { Converter("JsonServerConverter") } });
+            foreach (var json in new[] { @"{ ""Trojan"": { ""Id"": 6, ""Port"": 443 } }", @"{ ""Cisco"": { ""Id"": 7, ""Port"": 8443 } }" })
+                Assert.NotNull(serializer.Deserialize<IServer>(new JsonTextReader(new System.IO.StringReader(json))));
         }
     }
 }

@@ -30,6 +30,7 @@ namespace CalmeRel.Tests
             Assert.False(Update("1.0.0", "0.9.0", DateTime.UtcNow).IsUpdateAvailable);
             Assert.False(Update("1.0.1", "0.9.0", DateTime.UtcNow).IsForceUpdate);
             Assert.True(Update("1.0.1", "1.0.1", DateTime.UtcNow).IsForceUpdate);
+            Assert.True(Update("2.0.0", "1.0.1", DateTime.UtcNow).IsForceUpdate);
         }
 
         [Fact]

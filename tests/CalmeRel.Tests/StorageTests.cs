@@ -143,6 +143,9 @@ namespace CalmeRel.Tests
             Assert.Equal("Welcome", messages.FindById(1).Text);
             Assert.Equal(3, messages.All().Count());
             Assert.Equal(2, updates);
+
+            // A message that was never stored can't be deleted.
+            Assert.False(messages.Delete(null));
         }
 
         [Fact]
@@ -152,6 +155,10 @@ namespace CalmeRel.Tests
             plans.Sync(new Plan { Id = 1, Name = "1 month" }, new Plan { Id = 2, Name = "3 months" });
             plans.Sync(new Plan { Id = 3, Name = "1 year" });
             Assert.Equal(new long?[] { 3 }, plans.All().Select(p => p.Id));
+            var planUpdates = 0;
+            plans.OnCollectionUpdated += () => planUpdates++;
+            plans.AddRange(new[] { new Plan { Id = 4, Name = "6 months" } }, true);
+            Assert.Equal(1, planUpdates);
 
             var links = _services.Get<ILinkRepository>();
             links.Sync(new List<Link> { new Link { Id = 1, KeyName = "SpeedTestLink" }, new Link { Id = 2, KeyName = "DnsLeakLink" } });

@@ -99,7 +99,8 @@ namespace CalmeRel.Models.ViewModels
             try
             {
                 // Waits at most 2000 ms; any exception leaves reply null and counts as a failure.
-                reply = await new Ping().SendPingAsync(Server.DisplayIp, 2000);
+                using var ping = new Ping();
+                reply = await ping.SendPingAsync(Server.DisplayIp, 2000);
             }
             catch
             {

@@ -24,11 +24,12 @@ namespace CalmeRel.Libraries.Models.API
         public DateTime? UpdatedAt { get; set; }
 
         /// <summary>
-        /// Compares the two update versions only. For example, minimum 2.1.0 and version 2.1.0
-        /// makes the update forced. Not stored in LiteDB.
+        /// True when the installed version, that of the assembly that holds this type, is below the
+        /// minimum supported version. For example, minimum 2.1.0 with 2.0.0 installed makes the
+        /// update forced. Not stored in LiteDB.
         /// </summary>
         [BsonIgnore]
-        public bool IsForceUpdate => MinSupportedVersion >= Version;
+        public bool IsForceUpdate => MinSupportedVersion > Assembly.GetExecutingAssembly().GetName().Version;
 
         [BsonIgnore]
         public string NewVersion => $"{Version.Major}.{Version.Minor}.{Version.Build}";
