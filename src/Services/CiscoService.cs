@@ -18,6 +18,7 @@ namespace CalmeRel.Services
 	{
 		private Process _openConnectProcess;
 		private readonly IServerSettingRepository _serverSettingRepository;
+		private readonly object _logLock = new object();
 
 		private string _serviceRootDir => Config.ServicesDirectory + "\\OpenConnect";
 		private string _processName => "openconnect";
@@ -59,46 +60,53 @@ namespace CalmeRel.Services
 
 		private async void RunConnection()
 		{
-			var sni = ConnectionServer.Address.Split(',');
-			var address = sni[0];
-			if (ConnectionServer.Port != 0)
-				address = address + ":" + ConnectionServer.Port;
-			var argument = "--user=" + QuoteArgument(_username) + " " + address + "  --sni " + sni[1] + " " + _serverSettingRepository.FindValueByName("CiscoParam");
-
-			var startInfo = new ProcessStartInfo
+			try
 			{
-				FileName = _serviceFileName,
-				Arguments = argument + " --passwd-on-stdin",
-				RedirectStandardInput = true,
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-				UseShellExecute = false,
-				CreateNoWindow = true,
-				WindowStyle = ProcessWindowStyle.Hidden
-			};
+				var sni = ConnectionServer.Address.Split(',');
+				var address = sni[0];
+				if (ConnectionServer.Port != 0)
+					address = address + ":" + ConnectionServer.Port;
+				var argument = "--user=" + QuoteArgument(_username) + " " + address + "  --sni " + sni[1] + " " + _serverSettingRepository.FindValueByName("CiscoParam");
 
-			_openConnectProcess = new Process
-			{
-				StartInfo = startInfo,
-				EnableRaisingEvents = true
-			};
-			_openConnectProcess.OutputDataReceived += OutputDataReceived;
-			_openConnectProcess.ErrorDataReceived += OutputDataReceived;
-			_openConnectProcess.Exited += ProcessExited;
-
-			_openConnectProcess.Start();
-
-			await Task.Delay(2000);//give some time to see if will fork to background or not
-
-			if (_openConnectProcess != null)
-			{
-				_openConnectProcess.Refresh();
-				if (!_openConnectProcess.HasExited)
+				var startInfo = new ProcessStartInfo
 				{
-					_openConnectProcess.StandardInput.WriteLine(_password);
-					_openConnectProcess.BeginOutputReadLine();
-					_openConnectProcess.BeginErrorReadLine();
+					FileName = _serviceFileName,
+					Arguments = argument + " --passwd-on-stdin",
+					RedirectStandardInput = true,
+					RedirectStandardOutput = true,
+					RedirectStandardError = true,
+					UseShellExecute = false,
+					CreateNoWindow = true,
+					WindowStyle = ProcessWindowStyle.Hidden
+				};
+
+				_openConnectProcess = new Process
+				{
+					StartInfo = startInfo,
+					EnableRaisingEvents = true
+				};
+				_openConnectProcess.OutputDataReceived += OutputDataReceived;
+				_openConnectProcess.ErrorDataReceived += OutputDataReceived;
+				_openConnectProcess.Exited += ProcessExited;
+
+				_openConnectProcess.Start();
+
+				await Task.Delay(2000);//give some time to see if will fork to background or not
+
+				if (_openConnectProcess != null)
+				{
+					_openConnectProcess.Refresh();
+					if (!_openConnectProcess.HasExited)
+					{
+						_openConnectProcess.StandardInput.WriteLine(_password);
+						_openConnectProcess.BeginOutputReadLine();
+						_openConnectProcess.BeginErrorReadLine();
+					}
 				}
+			}
+			catch (Exception ex)
+			{
+				ErrorOccurred(ex.Message);
 			}
 		}
 
@@ -125,7 +133,9 @@ namespace CalmeRel.Services
 
 			var logBuilder = new StringBuilder();
 			logBuilder.Append(e.Data);
-			File.AppendAllText("log.txt", e.Data + "\n");
+			// stdout and stderr lines arrive on their own threads and append to one file.
+			lock (_logLock)
+				File.AppendAllText("log.txt", e.Data + "\n");
 			logBuilder.Clear();
 			if (e.Data.Contains("verify failed"))
 			{

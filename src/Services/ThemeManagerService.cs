@@ -61,16 +61,14 @@ public class ThemeManagerService : IThemeManagerService
         _themeSetting = _localSettingRepository.FindByName<int>("Theme");
         _themeSelectionTypeSetting = _localSettingRepository.FindByName<int>("ThemeSelectionType");
 
-        var themeSelectionType = ThemeSelectionType.ManualSwitch;
+        var themeSelectionType = (ThemeSelectionType)_themeSelectionTypeSetting.Value;
         ThemeSelectionType = themeSelectionType;
 
-        // Whatever was stored, the selection type starts as manual switch, and this call writes
-        // that back to storage.
-        ChangeThemeSelectionType(ThemeSelectionType);
-
-        // Runs after the stored theme has been applied, so the app starts in Light whatever was
-        // saved.
+        // Light is in place first; the stored selection type then applies the theme it calls for.
         ChangeTheme(Themes.Light);
+
+        // The stored selection type is started again, and this call writes it back to storage.
+        ChangeThemeSelectionType(ThemeSelectionType);
     }
 
     /// <inheritdoc />

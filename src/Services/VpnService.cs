@@ -51,61 +51,68 @@ namespace CalmeRel.Services
 
 		private async void RunConnection()
 		{
-			if (!Directory.Exists(_serviceRootDir)) Directory.CreateDirectory(_serviceRootDir);
-
-			RasVpnStrategy vpnStrategy = RasVpnStrategy.IkeV2Only;
-			RasEncryptionType encryptionType = RasEncryptionType.RequireMax;
-			var device = RasDevice.GetDevices()
-									  .Where(b => b.DeviceType == RasDeviceType.Vpn)
-									  .Where(a => a.Name.ToLower().Contains("ikev2"))
-									  .FirstOrDefault();
-
-			using (StreamWriter outputFile = new StreamWriter(_phonebookFile))
+			try
 			{
-				await outputFile.WriteAsync(Settings.Default.IKEv2_Profile);
-				outputFile.Flush();
+				if (!Directory.Exists(_serviceRootDir)) Directory.CreateDirectory(_serviceRootDir);
+
+				RasVpnStrategy vpnStrategy = RasVpnStrategy.IkeV2Only;
+				RasEncryptionType encryptionType = RasEncryptionType.RequireMax;
+				var device = RasDevice.GetDevices()
+										  .Where(b => b.DeviceType == RasDeviceType.Vpn)
+										  .Where(a => a.Name.ToLower().Contains("ikev2"))
+										  .FirstOrDefault();
+
+				using (StreamWriter outputFile = new StreamWriter(_phonebookFile))
+				{
+					await outputFile.WriteAsync(Settings.Default.IKEv2_Profile);
+					outputFile.Flush();
+				}
+				_phonebook = new RasPhoneBook();
+				_phonebook.EnableFileWatcher = true;
+				_phonebook.Open(_phonebookFile);
+				var entry = _phonebook.Entries.Where(e => e.Name == "CalmeRel").FirstOrDefault();
+
+				if (entry == null)
+					throw new Exception("VPN entry not found.");
+
+				entry.PhoneNumber = ConnectionServer.Address;
+				entry.Device = device;
+				entry.VpnStrategy = vpnStrategy;
+				entry.Options.ReconnectIfDropped = true;
+				entry.EncryptionType = encryptionType;
+				entry.Options.UseLogOnCredentials = false;
+				entry.Options.Internet = true;
+				entry.Options.CacheCredentials = false;
+				entry.Options.DoNotUseRasCredentials = true;
+				entry.DnsAddress = IPAddress.Parse("8.8.8.8");
+				entry.IPAddress = IPAddress.Parse("0.0.0.0");
+				entry.DnsAddress = IPAddress.Parse("8.8.8.8");
+				entry.DnsAddressAlt = IPAddress.Parse("8.8.4.4");
+				entry.Update();
+
+				entry.UpdateCredentials(new NetworkCredential(_username, _password));
+
+				_dialer = new RasDialer();
+				_dialer.DialCompleted += Dialer_DialCompleted;
+				_dialer.EntryName = entry.Name;
+				_dialer.Credentials = new NetworkCredential(_username, _password);
+				_dialer.AllowUseStoredCredentials = false;
+				_dialer.AutoUpdateCredentials = RasUpdateCredential.User;
+				_dialer.PhoneBookPath = _phonebook.Path;
+				_dialer.Timeout = (int)TimeSpan.FromSeconds(60).TotalMilliseconds;
+
+				_handle = _dialer.DialAsync();
+
+				_connectionWatcher = new RasConnectionWatcher();
+				_connectionWatcher.Connected += ConnectionWatcher_Connected;
+				_connectionWatcher.Disconnected += ConnectionWatcher_Disconnected;
+				_connectionWatcher.EnableRaisingEvents = true;
+				_connectionWatcher.Handle = _handle;
 			}
-			_phonebook = new RasPhoneBook();
-			_phonebook.EnableFileWatcher = true;
-			_phonebook.Open(_phonebookFile);
-			var entry = _phonebook.Entries.Where(e => e.Name == "CalmeRel").FirstOrDefault();
-
-			if (entry == null)
-				throw new Exception("VPN entry not found.");
-
-			entry.PhoneNumber = ConnectionServer.Address;
-			entry.Device = device;
-			entry.VpnStrategy = vpnStrategy;
-			entry.Options.ReconnectIfDropped = true;
-			entry.EncryptionType = encryptionType;
-			entry.Options.UseLogOnCredentials = false;
-			entry.Options.Internet = true;
-			entry.Options.CacheCredentials = false;
-			entry.Options.DoNotUseRasCredentials = true;
-			entry.DnsAddress = IPAddress.Parse("8.8.8.8");
-			entry.IPAddress = IPAddress.Parse("0.0.0.0");
-			entry.DnsAddress = IPAddress.Parse("8.8.8.8");
-			entry.DnsAddressAlt = IPAddress.Parse("8.8.4.4");
-			entry.Update();
-
-			entry.UpdateCredentials(new NetworkCredential(_username, _password));
-
-			_dialer = new RasDialer();
-			_dialer.DialCompleted += Dialer_DialCompleted;
-			_dialer.EntryName = entry.Name;
-			_dialer.Credentials = new NetworkCredential(_username, _password);
-			_dialer.AllowUseStoredCredentials = false;
-			_dialer.AutoUpdateCredentials = RasUpdateCredential.User;
-			_dialer.PhoneBookPath = _phonebook.Path;
-			_dialer.Timeout = (int)TimeSpan.FromSeconds(60).TotalMilliseconds;
-
-			_handle = _dialer.DialAsync();
-
-			_connectionWatcher = new RasConnectionWatcher();
-			_connectionWatcher.Connected += ConnectionWatcher_Connected;
-			_connectionWatcher.Disconnected += ConnectionWatcher_Disconnected;
-			_connectionWatcher.EnableRaisingEvents = true;
-			_connectionWatcher.Handle = _handle;
+			catch (Exception ex)
+			{
+				ErrorOccurred(ex.Message);
+			}
 		}
 
 		private void ConnectionWatcher_Disconnected(object sender, RasConnectionEventArgs e)
@@ -130,10 +137,10 @@ namespace CalmeRel.Services
 			else if (e.Error != null)
 			{
 				var ex = e.Error as RasDialException;
-				if (ex.ErrorCode == 1231)
+				if (ex != null && ex.ErrorCode == 1231)
 					ErrorOccurred("Couldn't find an active network interface, Please make sure you are connected to the internet and then try again.");
 				else
-					ErrorOccurred(ex.Message);
+					ErrorOccurred(e.Error.Message);
 			}
 			else if (e.Cancelled)
 			{
@@ -173,7 +180,7 @@ namespace CalmeRel.Services
 
 			Progress = ConnectionProgress.Canceling;
 
-			if (_dialer.IsBusy) _dialer.DialAsyncCancel();
+			if (_dialer != null && _dialer.IsBusy) _dialer.DialAsyncCancel();
 
 			Dispose();
 

@@ -22,8 +22,9 @@ namespace CalmeRel.Wrappers
         {
             try
             {
-                var networkConfigs = new ManagementClass("Win32_NetworkAdapterConfiguration");
-                var adaptersList = networkConfigs.GetInstances().Cast<ManagementObject>();
+                using var networkConfigs = new ManagementClass("Win32_NetworkAdapterConfiguration");
+                using var instances = networkConfigs.GetInstances();
+                var adaptersList = instances.Cast<ManagementObject>();
 
                 // The first IP-enabled configuration whose caption contains the description is
                 // used. Any exception, such as one from a null caption, makes the method return

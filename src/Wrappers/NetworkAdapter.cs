@@ -265,8 +265,8 @@ namespace CalmeRel.Wrappers
             // The NetConnectionId != NULL condition leaves out adapters without a connection name.
             var select = new SelectQuery($"SELECT * FROM Win32_NetworkAdapter WHERE NetConnectionId != NULL AND GUID = '{mac}'");
 
-            var searcher = new ManagementObjectSearcher(select);
-            var objects = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(select);
+            using var objects = searcher.Get();
 
             var enumerable = objects.Cast<ManagementObject>();
             return enumerable.FirstOrDefault();
@@ -277,8 +277,8 @@ namespace CalmeRel.Wrappers
             var mac = $"{'{'}{adapterGuid.ToString().ToUpper()}{'}'}";
             var select = new SelectQuery($"SELECT * FROM Win32_NetworkAdapterConfiguration WHERE SettingID = '{mac}'");
 
-            var searcher = new ManagementObjectSearcher(select);
-            var objects = searcher.Get();
+            using var searcher = new ManagementObjectSearcher(select);
+            using var objects = searcher.Get();
 
             var enumerable = objects.Cast<ManagementObject>();
             return enumerable.FirstOrDefault();

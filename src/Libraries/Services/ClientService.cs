@@ -331,7 +331,7 @@ namespace CalmeRel.Libraries.Services
             var setting = JsonConvert.DeserializeObject<Setting>(decryptedSetting);
             _serverSettingRepository.InsertOrUpdate(setting.Name, (string)setting.Value);
 
-            if ((setting.Name == "LightThemeTime" || setting.Name == "DarkThemeTime") && !setting.Value.ToString().IsNullOrEmpty())
+            if ((setting.Name == "LightThemeTime" || setting.Name == "DarkThemeTime") && !(setting.Value?.ToString()).IsNullOrEmpty())
             {
                 _themeManagerService.Initialize();
             }
@@ -452,9 +452,11 @@ namespace CalmeRel.Libraries.Services
 
             else if (account.Status == IbsngAuthStatus.Wrong || account.Status == IbsngAuthStatus.ExceededMultiLogin)
             {
-                // This call is not awaited, so the commit and the return below go ahead while the
-                // logout is still running.
-                LogoutAsync(account.Status == IbsngAuthStatus.ExceededMultiLogin ? LogoutReason.MultiLoginExceeded : LogoutReason.WrongUsernamePassword);
+                // The open transaction is committed first and the logout awaited, so its own
+                // transaction neither nests in this one nor races the commit below.
+                Context.Commit();
+                await LogoutAsync(account.Status == IbsngAuthStatus.ExceededMultiLogin ? LogoutReason.MultiLoginExceeded : LogoutReason.WrongUsernamePassword);
+                Context.BeginTrans();
             }
 
             _planRepository.Sync(data.Plans.ToArray());

@@ -337,16 +337,18 @@ namespace CalmeRel.Libraries.Services
                 tcs.SetResult(true);
             else
             {
+                // The handler is detached from the service it was attached to, even after a switch.
+                var service = Service;
                 Action<ConnectionDropReason> onComplete = null;
                 onComplete = reason =>
                 {
                     // Detaching before SetResult means the handler runs once, since a second
                     // SetResult would throw.
-                    Service.OnDisconnected -= onComplete;
+                    service.OnDisconnected -= onComplete;
                     tcs.SetResult(true);
                 };
 
-                Service.OnDisconnected += onComplete;
+                service.OnDisconnected += onComplete;
             }
 
             return tcs.Task;
@@ -360,13 +362,14 @@ namespace CalmeRel.Libraries.Services
                 tcs.SetResult(true);
             else
             {
+                var service = Service;
                 Action<CancelReason, string> onComplete = null;
                 onComplete = (reason, errorMessage) =>
                 {
-                    Service.OnCanceled -= onComplete;
+                    service.OnCanceled -= onComplete;
                     tcs.SetResult(true);
                 };
-                Service.OnCanceled += onComplete;
+                service.OnCanceled += onComplete;
             }
 
             return tcs.Task;

@@ -55,46 +55,55 @@ namespace CalmeRel.Libraries.Services
         }
 
         /// <summary>
-        /// An async void method, so ConnectAsync does not await it. The result is reported through
-        /// Connected or Canceled, which WaitForConnectionAsync observes.
+        /// An async void method, so ConnectAsync does not await it. The result, a failure too, is
+        /// reported through Connected or Canceled, which WaitForConnectionAsync observes.
         /// </summary>
         private async void RunConnection()
         {
-            // Polls for the privoxy process up to 10 more times, 500 ms apart, which is about 5 s
-            // in all. A null result means it was not found.
-            _privoxyProcessRetryPolicy = Policy.HandleResult<Process>(process => process == null).WaitAndRetryAsync(retryCount: 10, sleepDurationProvider: sleep => TimeSpan.FromMilliseconds(500));
-
-            // Binding port 0 on loopback lets the OS pick a free port. The socket is closed before
-            // the controller uses the port, so another process could take it in between.
-            var localPort = await Task.Run(GetFreePort);
-
-            _shadowSocksController = new ShadowsocksController();
-
-            var shadowSocksServer = new ShadowSocks.Model.Server
+            try
             {
-                method = ConnectionServer.Encryption,
-                password = ConnectionServer.Password,
-                plugin = ConnectionServer.PluginProgram,
-                plugin_opts = ConnectionServer.PluginOptions,
-                server = ConnectionServer.Address,
-                server_port = ConnectionServer.ServerPort,
-            };
+                // Polls for the privoxy process up to 10 more times, 500 ms apart, which is about
+                // 5 s in all. A null result means it was not found.
+                _privoxyProcessRetryPolicy = Policy.HandleResult<Process>(process => process == null).WaitAndRetryAsync(retryCount: 10, sleepDurationProvider: sleep => TimeSpan.FromMilliseconds(500));
 
-            await Task.Run(() => _shadowSocksController.Start(shadowSocksServer, localPort));
+                // Binding port 0 on loopback lets the OS pick a free port. The socket is closed
+                // before the controller uses the port, so another process could take it in between.
+                var localPort = await Task.Run(GetFreePort);
 
-            _privoxyProcess = await WaitForPrivoxyProcess();
-            if (_privoxyProcess == null)
-            {
-                Canceled(CancelReason.ErrorOccurred, "Unable to run Privoxy process.");
-                return;
+                _shadowSocksController = new ShadowsocksController();
+
+                var shadowSocksServer = new ShadowSocks.Model.Server
+                {
+                    method = ConnectionServer.Encryption,
+                    password = ConnectionServer.Password,
+                    plugin = ConnectionServer.PluginProgram,
+                    plugin_opts = ConnectionServer.PluginOptions,
+                    server = ConnectionServer.Address,
+                    server_port = ConnectionServer.ServerPort,
+                };
+
+                await Task.Run(() => _shadowSocksController.Start(shadowSocksServer, localPort));
+
+                _privoxyProcess = await WaitForPrivoxyProcess();
+                if (_privoxyProcess == null)
+                {
+                    Canceled(CancelReason.ErrorOccurred, "Unable to run Privoxy process.");
+                    return;
+                }
+                _privoxyProcess.EnableRaisingEvents = true;
+                _privoxyProcess.Exited += ProcessExited;
+
+                // Waits 3 s after privoxy is found before reporting Connected.
+                await Task.Delay(3 * 1000);
+
+                Connected();
             }
-            _privoxyProcess.EnableRaisingEvents = true;
-            _privoxyProcess.Exited += ProcessExited;
-
-            // Waits 3 s after privoxy is found before reporting Connected.
-            await Task.Delay(3 * 1000);
-
-            Connected();
+            catch (Exception ex)
+            {
+                // A failure on the way is reported as an error instead of escaping this async void
+                // method.
+                Canceled(CancelReason.ErrorOccurred, ex.Message);
+            }
         }
 
         private async void ProcessExited(object sender, EventArgs e)

@@ -150,10 +150,16 @@ namespace CalmeRel.Libraries.Services
 
                 var v2RayResult = V2rayConfigHandler.GenerateClientConfig(v2RayItem, null, out var msg, out var v2RayConfig);
 
-                // The config file is written only when generation returns 0.
+                // The config file is written only when generation returns 0; otherwise its message
+                // is reported.
                 if (v2RayResult == 0)
                 {
                     await CreateConfigFileAsync(v2RayConfig);
+                }
+                else
+                {
+                    ErrorOccurred(msg);
+                    return;
                 }
 
                 _v2RayHandler.SetCore(config, v2RayItem);
