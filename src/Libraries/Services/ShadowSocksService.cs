@@ -100,8 +100,6 @@ namespace CalmeRel.Libraries.Services
             }
             catch (Exception ex)
             {
-                // A failure on the way is reported as an error instead of escaping this async void
-                // method.
                 Canceled(CancelReason.ErrorOccurred, ex.Message);
             }
         }
