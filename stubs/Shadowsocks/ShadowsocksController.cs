@@ -4,7 +4,6 @@
 // and points the system proxy at privoxy. Stop ends both. Should sslocal end by itself, privoxy is
 // ended too, so that whoever watches privoxy sees the connection go.
 using System;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -47,7 +46,7 @@ namespace ShadowSocks.Controller
                     Process privoxy = _privoxy = Run("privoxy.exe", Quote(_privoxyConfig));
 
                     // Takes no lock: Stop may be waiting for sslocal to end while this runs.
-                    _sslocal.Exited += (sender, e) => End(privoxy);
+                    _sslocal.Exited += (sender, e) => ProcessKiller.Kill(privoxy);
                     _sslocal.EnableRaisingEvents = true;
 
                     SystemProxy.SetProxy("127.0.0.1:" + httpPort);
@@ -145,24 +144,9 @@ namespace ShadowSocks.Controller
         {
             if (process == null)
                 return;
-            End(process);
+            ProcessKiller.Kill(process);
             process.Dispose();
             process = null;
-        }
-
-        // Ends the process unless it has ended or was disposed already.
-        private static void End(Process process)
-        {
-            try
-            {
-                if (!process.HasExited)
-                {
-                    process.Kill();
-                    process.WaitForExit(3000);
-                }
-            }
-            catch (InvalidOperationException) { }
-            catch (Win32Exception) { }
         }
 
         private static void Delete(ref string path)

@@ -2,7 +2,6 @@
 // processes started while it is current and kills those still running when it is disposed.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Diagnostics;
 
 namespace v2rayN
@@ -33,24 +32,6 @@ namespace v2rayN
                     ProcessKiller.Kill(process);
                 _processes.Clear();
             }
-        }
-    }
-
-    internal static class ProcessKiller
-    {
-        // Kills the process unless it has ended or was disposed already.
-        internal static void Kill(Process process)
-        {
-            try
-            {
-                if (!process.HasExited)
-                {
-                    process.Kill();
-                    process.WaitForExit(3000);
-                }
-            }
-            catch (InvalidOperationException) { }
-            catch (Win32Exception) { }
         }
     }
 }
