@@ -2,7 +2,7 @@ using System;
 
 namespace CalmeRel.Libraries.Models
 {
-    public class Setting2
+    public class Setting
     {
         private string _name;
 
@@ -27,7 +27,7 @@ namespace CalmeRel.Libraries.Models
     /// Instance of this type can hold setting values of any type.
     /// </summary>
     /// <typeparam name="T">This is a generic type, parameter of which will be applied to <see cref="Value"/> property.</typeparam>
-    public class Setting2<T> : Setting2
+    public class Setting<T> : Setting
     {
         private T _value;
 
@@ -37,11 +37,11 @@ namespace CalmeRel.Libraries.Models
             set => _value = value;
         }
 
-        public Setting2()
+        public Setting()
         {
         }
 
-        public Setting2(string name, object obj = null)
+        public Setting(string name, object obj = null)
         {
             Name = name;
             // Throws InvalidCastException if obj is not a T. Null for a non-nullable value type T
