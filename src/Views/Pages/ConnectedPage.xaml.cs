@@ -26,7 +26,7 @@ public partial class ConnectedPage : UserControl, INotifyPropertyChanged, IDispo
     /// <summary>
     /// Starts true and becomes false once Disconnecting progress arrives.
     /// </summary>
-    private bool _isDisconnecting = true;
+    private bool _canDisconnect = true;
 
     private double _downloadBytes;
     private double _uploadBytes;
@@ -53,15 +53,15 @@ public partial class ConnectedPage : UserControl, INotifyPropertyChanged, IDispo
     public DataSize UploadSize => (DataSize)UploadBytes;
 
     bool _isCheckingNetwork;
-    public bool IsDisconnecting
+    public bool CanDisconnect
     {
         get
         {
-            return _isDisconnecting;
+            return _canDisconnect;
         }
         private set
         {
-            _isDisconnecting = value;
+            _canDisconnect = value;
             RaisePropertyChanged();
         }
     }
@@ -136,7 +136,7 @@ public partial class ConnectedPage : UserControl, INotifyPropertyChanged, IDispo
             // event.
             Dispatcher.BeginInvoke(() =>
             {
-                IsDisconnecting = false;
+                CanDisconnect = false;
                 CancelNetworkCheck();
             }, DispatcherPriority.Render);
         }
@@ -318,7 +318,7 @@ public partial class ConnectedPage : UserControl, INotifyPropertyChanged, IDispo
     private async void BtnDisconnect_Click(object sender, RoutedEventArgs e)
     {
         // Dims the button while the disconnect runs.
-        BtnConnect.Opacity = 0.3;
+        BtnDisconnect.Opacity = 0.3;
         await _connectionService.DisconnectAsync(ConnectionDropReason.UserAction);
     }
 
