@@ -55,12 +55,12 @@ namespace CalmeRel.Views
             LanguagePanel.ItemsSource = LanguageItems;
         }
 
-        private void RadioLanguage_Checked(object sender, RoutedEventArgs e)
+        private void RadioLanguage_Click(object sender, RoutedEventArgs e)
         {
             // Assumes the sender is a template RadioButton whose DataContext is a
             // LanguageViewModel. Any other sender throws on dereference.
-            RadioButton controller = sender as RadioButton;
-            LanguageViewModel item = controller.DataContext as LanguageViewModel;
+            RadioButton radioButton = sender as RadioButton;
+            LanguageViewModel item = radioButton.DataContext as LanguageViewModel;
             Languages selectedLanguage = item.LanguageDictionary.LanguageName;
             if (IsFirstLoad)
             {

@@ -82,7 +82,7 @@ namespace CalmeRel.Views
         {
         }
 
-        private void RadioLanguage_Checked(object sender, RoutedEventArgs e)
+        private void RadioProtocol_Checked(object sender, RoutedEventArgs e)
         {
         }
 

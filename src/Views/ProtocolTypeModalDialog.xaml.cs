@@ -79,7 +79,7 @@ namespace CalmeRel.Views
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(callerName));
         }
 
-        private void RadioProtocol_Checked(object sender, RoutedEventArgs e)
+        private void RadioProtocol_Click(object sender, RoutedEventArgs e)
         {
             var button = sender as RadioButton;
             var protocolType = (ProtocolTypeViewModel)button.DataContext;

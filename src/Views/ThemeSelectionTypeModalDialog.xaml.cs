@@ -74,7 +74,7 @@ namespace CalmeRel.Views
         private void RadioProtocol_Checked(object sender, RoutedEventArgs e)
         {
         }
-        private void RadioThemeSelectionType_Checked(object sender, RoutedEventArgs e)
+        private void RadioThemeSelectionType_Click(object sender, RoutedEventArgs e)
         {
             var button = sender as RadioButton;
             var themeSelectionType = (ThemeSelectionTypeViewModel)button.DataContext;

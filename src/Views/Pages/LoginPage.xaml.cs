@@ -269,7 +269,7 @@ namespace CalmeRel.Views.Pages
         {
             FrameworkElementExtensions.Disable(PanelContent);
             this.Cursor = System.Windows.Input.Cursors.AppStarting;
-            OpacityAnimation.AnimateOpacity(BtnFreeTiralAccountText, 1, 0, 300);
+            OpacityAnimation.AnimateOpacity(BtnFreeTrialAccountText, 1, 0, 300);
             OpacityAnimation.AnimateOpacity(BtnFreeTrialAccountLoading, 0, 1, 300);
             BtnFreeTrialAccountLoading.IsLoading = true;
 
@@ -280,7 +280,7 @@ namespace CalmeRel.Views.Pages
 
             FrameworkElementExtensions.Enable(PanelContent);
             this.Cursor = System.Windows.Input.Cursors.Arrow;
-            OpacityAnimation.AnimateOpacity(BtnFreeTiralAccountText, 0, 1, 300);
+            OpacityAnimation.AnimateOpacity(BtnFreeTrialAccountText, 0, 1, 300);
             OpacityAnimation.AnimateOpacity(BtnFreeTrialAccountLoading, 1, 0, 300);
             BtnFreeTrialAccountLoading.IsLoading = false;
 
