@@ -23,7 +23,7 @@ namespace CalmeRel.Views;
 
 public partial class CaptchaModalDialog : ModalDialog, INotifyPropertyChanged
 {
-    private readonly IApiController _clientController;
+    private readonly IApiController _apiController;
     public event PropertyChangedEventHandler? PropertyChanged;
     public RefreshCaptchaCommand RefreshCaptchaCommand { get; set; }
 
@@ -125,7 +125,7 @@ public partial class CaptchaModalDialog : ModalDialog, INotifyPropertyChanged
     public CaptchaModalDialog(CaptchaSession captchaSession)
     {
         _captchaSession = captchaSession;
-        _clientController = App.ServiceProvider.GetService<IApiController>();
+        _apiController = App.ServiceProvider.GetService<IApiController>();
         _cancellationTokenSource = new();
 
         InitializeComponent();
@@ -253,7 +253,7 @@ public partial class CaptchaModalDialog : ModalDialog, INotifyPropertyChanged
         OpacityAnimation.AnimateOpacity(BtnContinueText, 1, 0);
         OpacityAnimation.AnimateOpacity(BtnContinueLoading, 0, 1);
         BtnContinueLoading.IsLoading = true;
-        var response = await _clientController.RequestTestAccountAsync(CaptchaSession.Id, CaptchaCode);
+        var response = await _apiController.RequestTestAccountAsync(CaptchaSession.Id, CaptchaCode);
         await Task.Delay(1000);
 
         this.Cursor = Cursors.Arrow;
@@ -322,7 +322,7 @@ public partial class CaptchaModalDialog : ModalDialog, INotifyPropertyChanged
 
         // The token comes from the dialog-wide source, so Cancel abandons any request still in
         // flight.
-        var response = await _clientController.RequestCaptchaAsync(_cancellationTokenSource.Token);
+        var response = await _apiController.RequestCaptchaAsync(_cancellationTokenSource.Token);
 
         _refreshSpinAnimation.Pause();
 

@@ -12,7 +12,7 @@ namespace CalmeRel.Commands.LoginPageCommands
     /// </summary>
     public class FreeTrialAccountCommand : ICommand
     {
-        private readonly IApiController _clientController;
+        private readonly IApiController _apiController;
 
         public event EventHandler CanExecuteChanged;
 
@@ -20,9 +20,9 @@ namespace CalmeRel.Commands.LoginPageCommands
 
         public event Action<Exception> OnError;
 
-        public FreeTrialAccountCommand(IApiController clientController)
+        public FreeTrialAccountCommand(IApiController apiController)
         {
-            _clientController = clientController;
+            _apiController = apiController;
         }
 
         public bool CanExecute(object parameter)
@@ -42,7 +42,7 @@ namespace CalmeRel.Commands.LoginPageCommands
         /// </summary>
         private async System.Threading.Tasks.Task RequestCaptchaAsync()
         {
-            var result = await _clientController.RequestCaptchaAsync();
+            var result = await _apiController.RequestCaptchaAsync();
 
             // Error takes precedence: Result is not passed on when Error is set.
             if (result.Error != null)

@@ -11,7 +11,7 @@ namespace CalmeRel.Commands.LoginPageCommands
 {
     public class RefreshCaptchaCommand : ICommand
     {
-        private readonly IApiController _clientController;
+        private readonly IApiController _apiController;
 
         public event EventHandler CanExecuteChanged;
 
@@ -33,7 +33,7 @@ namespace CalmeRel.Commands.LoginPageCommands
 
             // Taken from App.ServiceProvider. GetService returns null if IApiController is not
             // registered.
-            _clientController = App.ServiceProvider.GetService<IApiController>();
+            _apiController = App.ServiceProvider.GetService<IApiController>();
         }
 
         public bool CanExecute(object parameter)
@@ -63,7 +63,7 @@ namespace CalmeRel.Commands.LoginPageCommands
         /// </summary>
         private async System.Threading.Tasks.Task RequestCaptchaAsync()
         {
-            var result = await _clientController.RequestCaptchaAsync();
+            var result = await _apiController.RequestCaptchaAsync();
 
             // Error takes precedence: Result is not passed on when Error is set.
             if (result.Error != null)

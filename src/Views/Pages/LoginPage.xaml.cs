@@ -25,7 +25,7 @@ namespace CalmeRel.Views.Pages
     public partial class LoginPage : UserControl
     {
         private readonly IClientService _clientService;
-        private readonly IApiController _clientController;
+        private readonly IApiController _apiController;
         private readonly IConnectionService _connectionService;
         private readonly IServerRepository _serverRepository;
         private readonly INetworkManagerService _networkManagerService;
@@ -44,7 +44,7 @@ namespace CalmeRel.Views.Pages
             // GetService returns null for a service that is not registered, so each field depends
             // on App.ServiceProvider having it.
             _clientService = App.ServiceProvider.GetService<IClientService>();
-            _clientController = App.ServiceProvider.GetService<IApiController>();
+            _apiController = App.ServiceProvider.GetService<IApiController>();
             _connectionService = App.ServiceProvider.GetService<IConnectionService>();
             _serverRepository = App.ServiceProvider.GetService<IServerRepository>();
             _networkManagerService = App.ServiceProvider.GetService<INetworkManagerService>();
@@ -53,7 +53,7 @@ namespace CalmeRel.Views.Pages
             _linkRepository = App.ServiceProvider.GetService<ILinkRepository>();
             _memoryCache = App.ServiceProvider.GetService<IMemoryCache>();
 
-            FreeTrialAccountCommand = new Commands.LoginPageCommands.FreeTrialAccountCommand(_clientController);
+            FreeTrialAccountCommand = new Commands.LoginPageCommands.FreeTrialAccountCommand(_apiController);
             FreeTrialAccountCommand.OnExecuted += FreeTrialAccountCommand_OnExecuted;
             // XAML bindings resolve against this page, which is how FreeTrialAccountCommand is
             // reached.
@@ -273,7 +273,7 @@ namespace CalmeRel.Views.Pages
             OpacityAnimation.AnimateOpacity(BtnFreeTrialAccountLoading, 0, 1, 300);
             BtnFreeTrialAccountLoading.IsLoading = true;
 
-            var response = await _clientController.RequestCaptchaAsync();
+            var response = await _apiController.RequestCaptchaAsync();
             // This adds a fixed one-second pause after the response, before the panel is
             // re-enabled, whatever the outcome.
             await Task.Delay(1000);

@@ -23,7 +23,7 @@ namespace CalmeRel.Views.Pages
     {
         private readonly ILinkRepository _linkRepository;
         private readonly IClientService _clientService;
-        private readonly IApiController _clientController;
+        private readonly IApiController _apiController;
         private readonly IMemoryCache _memoryCache;
         private readonly ILocalSettingRepository _localSettingRepository;
         private readonly IServerRepository _serverRepository;
@@ -85,7 +85,7 @@ namespace CalmeRel.Views.Pages
             _menuPage = menuPage;
             _memoryCache = App.ServiceProvider.GetService<IMemoryCache>();
             _linkRepository = App.ServiceProvider.GetService<ILinkRepository>();
-            _clientController = App.ServiceProvider.GetService<IApiController>();
+            _apiController = App.ServiceProvider.GetService<IApiController>();
             _localSettingRepository = App.ServiceProvider.GetService<ILocalSettingRepository>();
             _serverRepository = App.ServiceProvider.GetService<IServerRepository>();
             _serviceRepository = App.ServiceProvider.GetService<IServiceRepository>();
