@@ -9,9 +9,8 @@ namespace CalmeRel.Repositories
     public interface IEndpointRepository : IBaseRepository<ApiEndpoint>
     {
         /// <summary>
-        /// Replaces the stored endpoints with the given ones; the parameter name plans is kept as
-        /// written.
+        /// Replaces the stored endpoints with the given ones.
         /// </summary>
-        void Sync(params ApiEndpoint[] plans);
+        void Sync(params ApiEndpoint[] apiEndpoints);
     }
 }

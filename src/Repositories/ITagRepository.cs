@@ -10,8 +10,8 @@ namespace CalmeRel.Repositories
     public interface ITagRepository : IBaseRepository<Tag>
     {
         /// <summary>
-        /// Brings stored tags into line with the list; the parameter is named services.
+        /// Brings stored tags into line with the list.
         /// </summary>
-        void Sync(List<Tag> services);
+        void Sync(List<Tag> tags);
     }
 }

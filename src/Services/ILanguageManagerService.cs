@@ -9,9 +9,9 @@ namespace CalmeRel.Services
     {
         void Initialize();
         /// <summary>
-        /// Persists the choice; the parameter is named theme but takes a language value.
+        /// Persists the choice.
         /// </summary>
-        void SaveLanguage(Languages theme);
+        void SaveLanguage(Languages language);
         /// <summary>
         /// Switches the active language; persisting it is left to SaveLanguage.
         /// </summary>
