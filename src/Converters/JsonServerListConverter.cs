@@ -41,9 +41,7 @@ namespace CalmeRel.Converters
             JArray jsonServers = JArray.Load(reader);
 
             IList servers = (IList)jsonServers.ToObject(listType, serializer);
-            List<CalmeRel.Models.IServer> parsedList = servers.Cast<CalmeRel.Models.IServer>().ToList();
-
-            return parsedList;
+            return servers.Cast<CalmeRel.Models.IServer>().ToList();
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

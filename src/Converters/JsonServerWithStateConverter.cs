@@ -29,9 +29,7 @@ namespace CalmeRel.Converters
             // The serializer is not passed in here, so only default settings and
             // attribute-declared converters apply to the server data.
             var server = (IServer)obj["Server"].ToObject(type);
-            ServerWithState ret = new ServerWithState() { State = state, Server = server };
-
-            return ret;
+            return new ServerWithState() { State = state, Server = server };
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

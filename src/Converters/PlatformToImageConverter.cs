@@ -21,7 +21,7 @@ namespace CalmeRel.Converters
             object icon = Application.Current.TryFindResource("Icon_Platform_" + platform.Name);
             // An unknown platform name falls back to the question-mark icon.
             if (icon == null)
-                icon = (DrawingBrush)Application.Current.TryFindResource("Icon_Question");
+                icon = Application.Current.TryFindResource("Icon_Question");
             return (DrawingBrush)icon;
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

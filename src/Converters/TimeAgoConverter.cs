@@ -19,20 +19,20 @@ public class TimeAgoConverter : IValueConverter
         DateTime date = (DateTime)value;
         // Local dates are kept as they are; Utc and Unspecified dates are treated as UTC and
         // converted to local time.
-        DateTime dt = (date.Kind == DateTimeKind.Local) ? date : DateTime.SpecifyKind((DateTime)value, DateTimeKind.Utc).ToLocalTime();
+        DateTime dt = (date.Kind == DateTimeKind.Local) ? date : DateTime.SpecifyKind(date, DateTimeKind.Utc).ToLocalTime();
 
         var ts = new TimeSpan(now.Ticks - dt.Ticks);
 
-        // dayDiff holds rounded seconds. For example, 89.6 s gives 90, which skips both seconds
+        // secondDiff holds rounded seconds. For example, 89.6 s gives 90, which skips both seconds
         // branches; minuteDiff rounds to 1, so "1 Minute Ago" shows.
-        int dayDiff = (int)Math.Round(ts.TotalSeconds);
+        int secondDiff = (int)Math.Round(ts.TotalSeconds);
         int minuteDiff = (int)Math.Round(ts.TotalMinutes);
 
-        if (dayDiff == 1)
-            return $"{dayDiff} {Translate("Second")} {Translate("Ago")}";
+        if (secondDiff == 1)
+            return $"{secondDiff} {Translate("Second")} {Translate("Ago")}";
 
-        if (dayDiff < 60)
-            return $"{dayDiff} {Translate("Seconds")} {Translate("Ago")}";
+        if (secondDiff < 60)
+            return $"{secondDiff} {Translate("Seconds")} {Translate("Ago")}";
 
         if (minuteDiff == 1)
             return $"{minuteDiff} {Translate("Minute")} {Translate("Ago")}";
