@@ -50,7 +50,7 @@ namespace CalmeRel.Libraries.Services
 
         public event Action<CalmeRel.Libraries.Models.API.Plan> OnPlanChanged;
 
-        public event Action<global::CalmeRel.Models.API.Link> OnLinkChanged;
+        public event Action<Link> OnLinkChanged;
 
         public event Action<IServer> OnServerChanged;
 
@@ -58,9 +58,9 @@ namespace CalmeRel.Libraries.Services
 
         public event Action<ServiceInfo> OnServiceChanged;
 
-        public event Action<global::CalmeRel.Models.API.Message> OnMessageReceived;
+        public event Action<Message> OnMessageReceived;
 
-        public event Action<global::CalmeRel.Models.API.Message> OnFlashMessageReceived;
+        public event Action<Message> OnFlashMessageReceived;
 
         public event Action<CalmeRel.Libraries.Models.API.SoftwareUpdate> OnSoftwareUpdateChanged;
 
@@ -350,8 +350,8 @@ namespace CalmeRel.Libraries.Services
 
         private void ServerChanged(string data)
         {
-            var decryptedIServer = DataProtection.DecryptAes(data, Config.ApiKey);
-            var server = JsonConvert.DeserializeObject<IServer>(decryptedIServer, new JsonServerConverter());
+            var decryptedServer = DataProtection.DecryptAes(data, Config.ApiKey);
+            var server = JsonConvert.DeserializeObject<IServer>(decryptedServer, new JsonServerConverter());
             _serverRepository.Sync(new[] { server });
 
             OnServerChanged?.Invoke(server);
@@ -391,15 +391,15 @@ namespace CalmeRel.Libraries.Services
         /// </summary>
         public async Task<ApiResponse<ApiRootObject>> AuthenticateAndFetchDataAsync()
         {
-            var lastSyncDateTime = _localSettingRepository.FindByName<long>("LastSyncDateTime");
-            DateTime? lastSyncDateTimeValue = null;
+            var lastSyncDateTimeSetting = _localSettingRepository.FindByName<long>("LastSyncDateTime");
+            DateTime? lastSyncDateTime = null;
 
             // The stored value holds DateTime ticks, and these are sent so the server can return
             // only the changes.
-            if (lastSyncDateTime != null)
-                lastSyncDateTimeValue = new DateTime(lastSyncDateTime.Value);
+            if (lastSyncDateTimeSetting != null)
+                lastSyncDateTime = new DateTime(lastSyncDateTimeSetting.Value);
 
-            var response = await _apiController.AuthenticateAndFetchDataAsync(_username, _password, lastSyncDateTimeValue);
+            var response = await _apiController.AuthenticateAndFetchDataAsync(_username, _password, lastSyncDateTime);
             if (response.Error != null)
                 return response;
 
