@@ -32,11 +32,11 @@ namespace CalmeRel.Controllers
         /// Requests the api controller to get list of active sessions of the user.
         /// Useful when <see cref="LogoutReason.MultiLoginExceeded"/> occurs.
         /// </summary>
-        /// <param name="token">Token identifer of the user.</param>
+        /// <param name="username">Username of the user.</param>
         /// <param name="ct">Control Cancellation.</param>
         /// <returns>List of active sessions of on action for the user.</returns>
         Task<ApiResponse<List<ActiveSession>>> GetActiveSessionsAsync(
-            string token,
+            string username,
             CancellationToken ct = default(CancellationToken));
 
         /// <summary>

@@ -15,15 +15,15 @@ public class GoogleSheetsEndpointFinder : IEndpointFinder
         _flurlService = flurlService;
     }
 
-    public async Task<ApiEndpoint> GetAsync(CancellationTokenSource tcs)
+    public async Task<ApiEndpoint> GetAsync(CancellationTokenSource cts)
     {
-        string apiKey = Config.SpreadsheetKey;
+        string spreadsheetKey = Config.SpreadsheetKey;
         // The published spreadsheet comes back as CSV text, and ApiEndpoint is built from that raw
         // response. The key comes from Config.
-        string requestUrl = $"https://docs.google.com/spreadsheets/d/e/{apiKey}/pub?output=csv";
+        string requestUrl = $"https://docs.google.com/spreadsheets/d/e/{spreadsheetKey}/pub?output=csv";
 
         // The token of the source is passed as ct so the fetch can be cancelled.
-        string response = await _flurlService.GetStringAsync(requestUrl, null, ct: tcs.Token);
+        string response = await _flurlService.GetStringAsync(requestUrl, null, ct: cts.Token);
 
         return new ApiEndpoint(response);
     }

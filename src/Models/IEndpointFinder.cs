@@ -12,6 +12,6 @@ namespace CalmeRel.Models
         /// Takes the token source itself, not a token, so the finder can cancel it as well as
         /// observe it.
         /// </summary>
-        Task<ApiEndpoint> GetAsync(CancellationTokenSource tcs);
+        Task<ApiEndpoint> GetAsync(CancellationTokenSource cts);
     }
 }
