@@ -29,14 +29,14 @@ namespace CalmeRel.Libraries.Helpers
 
             // Plain concatenation: WorkingDirectory must end with a separator, for example
             // "C:\App\" gives "C:\App\Errors.txt".
-            string errorDir = $"{Config.WorkingDirectory}Errors.txt";
+            string errorLogPath = $"{Config.WorkingDirectory}Errors.txt";
 
-            if (!File.Exists(errorDir))
+            if (!File.Exists(errorLogPath))
             {
-                File.Create(errorDir).Dispose();
+                File.Create(errorLogPath).Dispose();
             }
 
-            using (StreamWriter w = File.AppendText(@$"{errorDir}"))
+            using (StreamWriter w = File.AppendText(errorLogPath))
             {
                 w.WriteLine("===========Start(" + DateTime.Now.ToString() + ")============= ");
 
