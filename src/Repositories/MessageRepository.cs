@@ -20,9 +20,9 @@ namespace CalmeRel.Repositories
 
             foreach (var message in messages)
             {
-                var existingMessage = existingMessages.Any(m => m.Id == message.Id);
+                var messageExists = existingMessages.Any(m => m.Id == message.Id);
 
-                if (existingMessage)
+                if (messageExists)
                 {
                     continue;
                 }

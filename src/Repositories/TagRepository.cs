@@ -19,8 +19,8 @@ namespace CalmeRel.Repositories
 
             foreach (var tag in tags)
             {
-                var isExisting = existingTags.FirstOrDefault(s => s.Id == tag.Id);
-                if (isExisting == null)
+                var existingTag = existingTags.FirstOrDefault(s => s.Id == tag.Id);
+                if (existingTag == null)
                 {
                     Add(tag);
                     continue;

@@ -7,7 +7,6 @@ using CalmeRel.Libraries;
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Linq;
@@ -62,11 +61,11 @@ namespace CalmeRel.Services
 		{
 			try
 			{
-				var sni = ConnectionServer.Address.Split(',');
-				var address = sni[0];
+				var addressParts = ConnectionServer.Address.Split(',');
+				var address = addressParts[0];
 				if (ConnectionServer.Port != 0)
 					address = address + ":" + ConnectionServer.Port;
-				var argument = "--user=" + QuoteArgument(_username) + " " + address + "  --sni " + sni[1] + " " + _serverSettingRepository.FindValueByName("CiscoParam");
+				var argument = "--user=" + QuoteArgument(_username) + " " + address + "  --sni " + addressParts[1] + " " + _serverSettingRepository.FindValueByName("CiscoParam");
 
 				var startInfo = new ProcessStartInfo
 				{
@@ -131,12 +130,9 @@ namespace CalmeRel.Services
 			if (string.IsNullOrEmpty(e.Data))
 				return;
 
-			var logBuilder = new StringBuilder();
-			logBuilder.Append(e.Data);
 			// stdout and stderr lines arrive on their own threads and append to one file.
 			lock (_logLock)
 				File.AppendAllText("log.txt", e.Data + "\n");
-			logBuilder.Clear();
 			if (e.Data.Contains("verify failed"))
 			{
 				ErrorOccurred(e.Data);

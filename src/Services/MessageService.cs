@@ -43,11 +43,11 @@ namespace CalmeRel.Services
         {
 			Messages.Clear();
 
-			var collections = _messageRepository.All().ToList();
+			var messages = _messageRepository.All().ToList();
 
-			foreach (var collection in collections)
+			foreach (var message in messages)
 			{
-				Messages.Add(collection);
+				Messages.Add(message);
 			}
 
 			OnCollectionUpdated?.Invoke();
