@@ -28,7 +28,7 @@ public class LocalSettingRepository : BaseRepository<Setting>, ILocalSettingRepo
     #region Public Methods
 
     /// <inheritdoc />
-    public new bool Update<T>(Setting<T> setting)
+    public bool Update<T>(Setting<T> setting)
     {
         // Casts down to the non-generic Setting so the base update can store it.
         return base.Update((Setting)setting);

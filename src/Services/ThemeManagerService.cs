@@ -61,8 +61,7 @@ public class ThemeManagerService : IThemeManagerService
         _themeSetting = _localSettingRepository.FindByName<int>("Theme");
         _themeSelectionTypeSetting = _localSettingRepository.FindByName<int>("ThemeSelectionType");
 
-        var themeSelectionType = (ThemeSelectionType)_themeSelectionTypeSetting.Value;
-        ThemeSelectionType = themeSelectionType;
+        ThemeSelectionType = (ThemeSelectionType)_themeSelectionTypeSetting.Value;
 
         // Light is in place first; the stored selection type then applies the theme it calls for.
         ChangeTheme(Themes.Light);
@@ -99,7 +98,7 @@ public class ThemeManagerService : IThemeManagerService
     }
 
     /// <summary>
-    /// Start dynamic theme switch for AutoManualSwitch
+    /// Start dynamic theme switch for DynamicSwitch
     /// </summary>
     private void StartDynamicThemeTimer()
     {
@@ -168,7 +167,7 @@ public class ThemeManagerService : IThemeManagerService
     }
 
     /// <summary>
-    /// Stop dynamic theme switch for AutoManualSwitch
+    /// Stop dynamic theme switch for DynamicSwitch
     /// </summary>
     private void StopDynamicThemeTimer()
     {

@@ -58,8 +58,8 @@ namespace CalmeRel.Services
 				RasVpnStrategy vpnStrategy = RasVpnStrategy.IkeV2Only;
 				RasEncryptionType encryptionType = RasEncryptionType.RequireMax;
 				var device = RasDevice.GetDevices()
-										  .Where(b => b.DeviceType == RasDeviceType.Vpn)
-										  .Where(a => a.Name.ToLower().Contains("ikev2"))
+										  .Where(device => device.DeviceType == RasDeviceType.Vpn)
+										  .Where(device => device.Name.ToLower().Contains("ikev2"))
 										  .FirstOrDefault();
 
 				using (StreamWriter outputFile = new StreamWriter(_phonebookFile))

@@ -93,8 +93,8 @@ namespace CalmeRel.Models.ViewModels
             else
             {
                 // Other languages always use US dollar format, whatever the system culture.
-                this.FinalPriceFormatted = $"{FinalPrice.ToString("C", new CultureInfo("en-US"))}";
-                this.OriginalPriceFormatted = $"{OriginalPrice.ToString("C", new CultureInfo("en-US"))}";
+                this.FinalPriceFormatted = FinalPrice.ToString("C", new CultureInfo("en-US"));
+                this.OriginalPriceFormatted = OriginalPrice.ToString("C", new CultureInfo("en-US"));
             }
 
             // Month, Url and Id raise no change, so bindings do not see them update after
