@@ -144,9 +144,9 @@ namespace CalmeRel.Views.Pages
         {
             // Only unread messages count. HasMessages and MessagesCount are both taken from this
             // one count so they always agree.
-            int _count = _messageService.Messages.Count(m => !m.IsRead);
-            HasMessages = _count > 0;
-            MessagesCount = _count;
+            int count = _messageService.Messages.Count(m => !m.IsRead);
+            HasMessages = count > 0;
+            MessagesCount = count;
         }
 
         #endregion
@@ -157,20 +157,20 @@ namespace CalmeRel.Views.Pages
         {
             // The close button is hidden before the menu slides in.
             MainWindow.HideCloseButton();
-            MenuPage _menu = new(this);
-            await MainWindow.SlideViewAsync(_menu, false);
+            MenuPage menuPage = new(this);
+            await MainWindow.SlideViewAsync(menuPage, false);
         }
 
         private async void BtnSelectLocation_Click(object sender, RoutedEventArgs e)
         {
-            ServerModalDialog _dialog = new();
-            await _dialog.ShowDialogAsync(true, false);
+            ServerModalDialog dialog = new();
+            await dialog.ShowDialogAsync(true, false);
         }
 
         private async void BtnSelectProtocol_Click(object sender, RoutedEventArgs e)
         {
-            ProtocolModalDialog _dialog = new();
-            await _dialog.ShowDialogAsync(true, false);
+            ProtocolModalDialog dialog = new();
+            await dialog.ShowDialogAsync(true, false);
         }
 
         private void ConnectionService_OnServerChanged(Models.IServer server)
@@ -178,27 +178,27 @@ namespace CalmeRel.Views.Pages
             SelectedServer = server;
         }
 
-        private void ConnectionService_OnServiceChanged(Services.IService _service)
+        private void ConnectionService_OnServiceChanged(Services.IService service)
         {
             // ConnectionService may raise this from its sync timer or the hub; the page's elements
             // are only touched on the page's dispatcher.
             if (!Dispatcher.CheckAccess())
             {
-                Dispatcher.BeginInvoke(() => ConnectionService_OnServiceChanged(_service));
+                Dispatcher.BeginInvoke(() => ConnectionService_OnServiceChanged(service));
                 return;
             }
 
-            SelectedService = _service;
+            SelectedService = service;
 
             // The resource key is built from the service name. For a service named "X" it looks up
             // "Icon_Protocol_X".
-            Brush? _iconBrush = (Brush)TryFindResource($"Icon_Protocol_{_service.Name}");
+            Brush? iconBrush = (Brush)TryFindResource($"Icon_Protocol_{service.Name}");
             // The brush comes from a shared resource and may be frozen. Cloning gives a copy that
             // can be changed, so setting RelativeTransform never touches the resource other
             // elements use.
-            _iconBrush = _iconBrush.Clone();
-            _iconBrush.RelativeTransform = new ScaleTransform(1, 1);
-            Icon_Protocol.Fill = _iconBrush;
+            iconBrush = iconBrush.Clone();
+            iconBrush.RelativeTransform = new ScaleTransform(1, 1);
+            Icon_Protocol.Fill = iconBrush;
         }
 
         /// <summary>

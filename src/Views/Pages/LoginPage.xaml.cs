@@ -386,8 +386,8 @@ namespace CalmeRel.Views.Pages
         private async void BtnBuyAccount_Click(object sender, RoutedEventArgs e)
         {
             // This page is passed in, and the plans view opens in purchase mode.
-            var plansPageWindow = new Views.Pages.PlansPage(this, PlansPageState.Purchase);
-            await MainWindow.SlideViewAsync(plansPageWindow, false);
+            var plansPage = new Views.Pages.PlansPage(this, PlansPageState.Purchase);
+            await MainWindow.SlideViewAsync(plansPage, false);
         }
     }
 }

@@ -118,9 +118,9 @@ public partial class MenuPage : UserControl, INotifyPropertyChanged
     private void BtnChangeTheme_Click(object sender, RoutedEventArgs e)
     {
         // Toggles between Dark and Light. Any other current theme switches to Dark.
-        var currentTheme = Theme == Themes.Dark ? Themes.Light : Themes.Dark;
-        Theme = currentTheme;
-        _themeManagerService.SaveTheme(currentTheme);
+        var newTheme = Theme == Themes.Dark ? Themes.Light : Themes.Dark;
+        Theme = newTheme;
+        _themeManagerService.SaveTheme(newTheme);
 
         // Records that the theme was picked by hand.
         _themeManagerService.ChangeThemeSelectionType(ThemeSelectionType.ManualSwitch);

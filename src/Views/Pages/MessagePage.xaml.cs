@@ -125,17 +125,16 @@ namespace CalmeRel.Views.Pages
         }
 
         /// <summary>
-        /// Depth-first, parent before children, over the logical tree rather than the visual one
-        /// despite the name.
+        /// Depth-first, parent before children, over the logical tree rather than the visual one.
         /// </summary>
-        public static IEnumerable<DependencyObject> GetVisuals(DependencyObject root)
+        public static IEnumerable<DependencyObject> GetLogicalDescendants(DependencyObject root)
         {
             foreach (var child in LogicalTreeHelper.GetChildren(root).OfType<DependencyObject>())
             {
                 yield return child;
 
-                foreach (var descendants in GetVisuals(child))
-                    yield return descendants;
+                foreach (var descendant in GetLogicalDescendants(child))
+                    yield return descendant;
             }
         }
 
