@@ -62,7 +62,7 @@ namespace CalmeRel.Views
                     // current service neither calls SetService nor closes the dialog.
                     if (protocol.Id == _connectionService.Service.Id)
                         protocolViewModel.IsSelected = true;
-                    protocolViewModel.SelectionChanged += ProtocolViewModel_SelectedChanged;
+                    protocolViewModel.SelectionChanged += ProtocolViewModel_SelectionChanged;
                     ProtocolItems.Add(protocolViewModel);
                 }
             }, DispatcherPriority.DataBind);
@@ -72,7 +72,7 @@ namespace CalmeRel.Views
         /// <summary>
         /// Picking a protocol applies it and closes the dialog at once.
         /// </summary>
-        private void ProtocolViewModel_SelectedChanged(ProtocolViewModel protocolViewModel)
+        private void ProtocolViewModel_SelectionChanged(ProtocolViewModel protocolViewModel)
         {
             _connectionService.SetService(protocolViewModel.ServiceInfo.Id);
             this.Close();

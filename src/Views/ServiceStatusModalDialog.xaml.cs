@@ -29,8 +29,8 @@ namespace CalmeRel.Views
             // breaks, so every single newline in the message starts a new centred line.
             Viewer.Pipeline = new MarkdownPipelineBuilder().UseSupportedExtensions().UseSoftlineBreakAsHardlineBreak().Build();
             Viewer.Document.TextAlignment = TextAlignment.Center;
-            // Markdown binds to Message through this DataContext. Message raises no change
-            // notification, so values assigned after this are not shown.
+            // Markdown binds to ServiceInfo.Description through this DataContext. ServiceInfo raises
+            // no change notification, so values assigned after this are not shown.
             DataContext = this;
         }
 

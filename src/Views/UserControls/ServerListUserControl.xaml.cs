@@ -193,7 +193,7 @@ namespace CalmeRel.Views.UserControls
             RaisePropertyChanged(nameof(HasAnyFilters));
         }
 
-        private void ModalDialog_Loaded(object sender, RoutedEventArgs e)
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
         }
 
@@ -301,7 +301,7 @@ namespace CalmeRel.Views.UserControls
             await _serverModalDialog!.SlideViewAsync(new TagDescriptionsUserControl(_serverModalDialog));
         }
 
-        private void ServerItems_MouseWheel(object sender, System.Windows.Input.MouseWheelEventArgs e)
+        private void ServerItems_PreviewMouseWheel(object sender, System.Windows.Input.MouseWheelEventArgs e)
         {
             // The wheel event is handled here and re-raised on the outer Scroller, so scrolling
             // over the server items moves the whole list.
@@ -311,7 +311,7 @@ namespace CalmeRel.Views.UserControls
             eventArg.RoutedEvent = UIElement.MouseWheelEvent;
             eventArg.Source = sender;
 
-            Scroller.RaiseEvent(eventArg as RoutedEventArgs);
+            Scroller.RaiseEvent(eventArg);
         }
     }
 }
