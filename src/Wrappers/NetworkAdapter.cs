@@ -63,9 +63,7 @@ namespace CalmeRel.Wrappers
             if (configMO is null)
                 throw new ArgumentNullException(nameof(configMO));
 
-            var networkAdapter = new NetworkAdapter(networkInterface, adapterMO, configMO);
-
-            return networkAdapter;
+            return new NetworkAdapter(networkInterface, adapterMO, configMO);
         }
 
         protected NetworkAdapter(NetworkInterface networkInterface, ManagementObject adapterMO, ManagementObject configMO)
@@ -159,19 +157,18 @@ namespace CalmeRel.Wrappers
         public async Task<bool> SetDnsAsync(string primaryDns = null, string secondaryDns = null)
         {
             // Set DNS
-            var setDnsMethod = await Task.Run(() => ConfigMO.GetMethodParameters("SetDNSServerSearchOrder"));
+            var setDnsParams = await Task.Run(() => ConfigMO.GetMethodParameters("SetDNSServerSearchOrder"));
             // When both values are null the static DNS list is cleared. Otherwise both entries are
             // sent in order.
             if (primaryDns is null && secondaryDns is null)
-                setDnsMethod["DNSServerSearchOrder"] = null;
+                setDnsParams["DNSServerSearchOrder"] = null;
             else
-                setDnsMethod["DNSServerSearchOrder"] = new[] { primaryDns, secondaryDns };
+                setDnsParams["DNSServerSearchOrder"] = new[] { primaryDns, secondaryDns };
 
 
-            var setDns = await Task.Run(() => ConfigMO.InvokeMethod("SetDNSServerSearchOrder", setDnsMethod, null));
+            var setDns = await Task.Run(() => ConfigMO.InvokeMethod("SetDNSServerSearchOrder", setDnsParams, null));
 
-            uint result = (uint)setDns["ReturnValue"];
-            return result == 0;
+            return (uint)setDns["ReturnValue"] == 0;
         }
 
         public async Task<bool> UnsetDnsAsync()
@@ -179,12 +176,12 @@ namespace CalmeRel.Wrappers
             return await SetDnsAsync();
         }
 
-        public async Task<bool> SetDefaultGateway(string ipAddress)
+        public async Task<bool> SetDefaultGatewayAsync(string ipAddress)
         {
             if (!(bool)ConfigMO["IPEnabled"])
                 return false;
 
-            // Set IP
+            // Set gateway
             var newGateway = ConfigMO.GetMethodParameters("SetGateways");
             newGateway["DefaultIPGateway"] = new[] { ipAddress };
 
@@ -202,7 +199,7 @@ namespace CalmeRel.Wrappers
         /// </summary>
         public async Task<bool> DisableIPv6Async()
         {
-            var tsc = new TaskCompletionSource<bool>();
+            var tcs = new TaskCompletionSource<bool>();
             var powershell = PowerShell.Create(RunspaceMode.NewRunspace);
             var output = new PSDataCollection<PSObject>();
 
@@ -217,15 +214,15 @@ namespace CalmeRel.Wrappers
                     case PSInvocationState.Stopped:
                         {
                             if (e.InvocationStateInfo.Reason != null)
-                                tsc.SetException(e.InvocationStateInfo.Reason);
+                                tcs.SetException(e.InvocationStateInfo.Reason);
                             else
-                                tsc.SetResult(false);
+                                tcs.SetResult(false);
                             powershell.Dispose();
                             break;
                         }
                     case PSInvocationState.Completed:
                         {
-                            tsc.SetResult(true);
+                            tcs.SetResult(true);
                             powershell.Dispose();
                             break;
                         }
@@ -236,7 +233,7 @@ namespace CalmeRel.Wrappers
             // of true means the command finished, not that the binding changed.
             powershell.BeginInvoke<PSObject, PSObject>(null, output);
 
-            return await tsc.Task;
+            return await tcs.Task;
         }
 
         /// <summary>
@@ -261,27 +258,25 @@ namespace CalmeRel.Wrappers
         private static ManagementObject FindAdapterByGuid(Guid adapterGuid)
         {
             // WMI stores the GUID in braces and upper case, so a1b2… becomes {A1B2…}.
-            var mac = $"{'{'}{adapterGuid.ToString().ToUpper()}{'}'}";
+            var wmiGuid = $"{'{'}{adapterGuid.ToString().ToUpper()}{'}'}";
             // The NetConnectionId != NULL condition leaves out adapters without a connection name.
-            var select = new SelectQuery($"SELECT * FROM Win32_NetworkAdapter WHERE NetConnectionId != NULL AND GUID = '{mac}'");
+            var select = new SelectQuery($"SELECT * FROM Win32_NetworkAdapter WHERE NetConnectionId != NULL AND GUID = '{wmiGuid}'");
 
             using var searcher = new ManagementObjectSearcher(select);
             using var objects = searcher.Get();
 
-            var enumerable = objects.Cast<ManagementObject>();
-            return enumerable.FirstOrDefault();
+            return objects.Cast<ManagementObject>().FirstOrDefault();
         }
 
         private static ManagementObject FindAdapterConfigByGuid(Guid adapterGuid)
         {
-            var mac = $"{'{'}{adapterGuid.ToString().ToUpper()}{'}'}";
-            var select = new SelectQuery($"SELECT * FROM Win32_NetworkAdapterConfiguration WHERE SettingID = '{mac}'");
+            var wmiGuid = $"{'{'}{adapterGuid.ToString().ToUpper()}{'}'}";
+            var select = new SelectQuery($"SELECT * FROM Win32_NetworkAdapterConfiguration WHERE SettingID = '{wmiGuid}'");
 
             using var searcher = new ManagementObjectSearcher(select);
             using var objects = searcher.Get();
 
-            var enumerable = objects.Cast<ManagementObject>();
-            return enumerable.FirstOrDefault();
+            return objects.Cast<ManagementObject>().FirstOrDefault();
         }
         #endregion
     }
