@@ -13,12 +13,12 @@ namespace CalmeRel.Wrappers
     {
         public NetworkInterface Nic { get; private set; }
 
-        public DnsManager(NetworkInterface Nic)
+        public DnsManager(NetworkInterface nic)
         {
-            this.Nic = Nic;
+            this.Nic = nic;
         }
 
-        public bool SetDNS(string Dns1 = null, string Dns2 = null)
+        public bool SetDNS(string primaryDns = null, string secondaryDns = null)
         {
             try
             {
@@ -42,10 +42,10 @@ namespace CalmeRel.Wrappers
                     var setDnsParams = dnsConfig.GetMethodParameters("SetDNSServerSearchOrder");
                     // Passing both values as null clears the static list, which UnsetDNS relies
                     // on.
-                    if (Dns1 is null && Dns2 is null)
+                    if (primaryDns is null && secondaryDns is null)
                         setDnsParams["DNSServerSearchOrder"] = null;
                     else
-                        setDnsParams["DNSServerSearchOrder"] = new[] { Dns1, Dns2 };
+                        setDnsParams["DNSServerSearchOrder"] = new[] { primaryDns, secondaryDns };
                     // The WMI return value is not checked. True only means a matching
                     // configuration was found and the call did not throw.
                     dnsConfig.InvokeMethod("SetDNSServerSearchOrder", setDnsParams, null);
@@ -73,11 +73,9 @@ namespace CalmeRel.Wrappers
                 // DNS entries equal to the first gateway address are dropped. With no gateway,
                 // nothing is dropped. Any error returns null.
                 var defaultGateway = ipProps.GatewayAddresses.FirstOrDefault()?.Address.ToString();
-                var dnsList = ipProps.DnsAddresses?.Select(x => x.ToString())
+                return ipProps.DnsAddresses?.Select(x => x.ToString())
                     .Where(x => x != defaultGateway)
                     .ToArray();
-
-                return dnsList;
             }
             catch
             {
