@@ -26,10 +26,10 @@ namespace CalmeRel.Views
             _dialogType = dialogType;
             // The message is first tried as a resource key, which lets callers pass a key for
             // localised text or a literal. A found resource must be a string, or the cast throws.
-            var isMessageInLanguage = TryFindResource(message);
-            if (isMessageInLanguage != null)
+            var messageResource = TryFindResource(message);
+            if (messageResource != null)
             {
-                this.Message = (String)isMessageInLanguage;
+                this.Message = (String)messageResource;
             }
             else
             {
@@ -69,8 +69,8 @@ namespace CalmeRel.Views
             Button button = new Button();
             // Resource keys become live references so the caption follows language changes.
             // Anything else is shown as literal text.
-            var isButtonInLanguage = Application.Current.TryFindResource(text);
-            if (isButtonInLanguage != null)
+            var buttonResource = Application.Current.TryFindResource(text);
+            if (buttonResource != null)
                 button.SetResourceReference(ContentProperty, text);
             else
                 button.Content = text;
