@@ -297,7 +297,7 @@ namespace CalmeRel
 
                     // The second button is added only when a link exists. Without a URL, the
                     // dialog shows with its default buttons.
-                    messageDialog.AddButton(DialogButtonTypes.Secondary, "OkINotiticed", null);
+                    messageDialog.AddButton(DialogButtonTypes.Secondary, "OkINoticed", null);
                 }
 
                 await messageDialog.ShowDialogAsync(true, false);

@@ -53,7 +53,7 @@ namespace CalmeRel.Views
             // none added, a single dismiss button is supplied.
             if (!this.buttons.Any())
             {
-                this.AddButton(DialogButtonTypes.Secondary, "OkINotiticed");
+                this.AddButton(DialogButtonTypes.Secondary, "OkINoticed");
             }
 
             foreach (var button in buttons)
