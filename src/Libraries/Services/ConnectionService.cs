@@ -127,7 +127,6 @@ namespace CalmeRel.Libraries.Services
         private void SetServerAutomatically()
         {
             var allAvailableServers = Service.Locations.SelectMany(l => l.Servers).Where(s => s.IsEnabled).Where(s => !s.IsHidden);
-            IServer server;
 
             //  If the last connected server is still available, choose it
             if (Server != null)
@@ -237,7 +236,7 @@ namespace CalmeRel.Libraries.Services
                     var servers = entities.Where(s => !s.IsHidden).Where(s => s.CountryCode == countryCode).OrderBy(s => s.OrderIndex);
                     var country = new CalmeRel.Models.Country()
                     {
-                        Code = countryCode.ToString(),
+                        Code = countryCode,
                         Name = (string)language.Entries[$"Country_{countryCode}"]
                     };
 

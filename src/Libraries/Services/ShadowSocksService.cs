@@ -64,7 +64,7 @@ namespace CalmeRel.Libraries.Services
             {
                 // Polls for the privoxy process up to 10 more times, 500 ms apart, which is about
                 // 5 s in all. A null result means it was not found.
-                _privoxyProcessRetryPolicy = Policy.HandleResult<Process>(process => process == null).WaitAndRetryAsync(retryCount: 10, sleepDurationProvider: sleep => TimeSpan.FromMilliseconds(500));
+                _privoxyProcessRetryPolicy = Policy.HandleResult<Process>(process => process == null).WaitAndRetryAsync(retryCount: 10, sleepDurationProvider: retryAttempt => TimeSpan.FromMilliseconds(500));
 
                 // Binding port 0 on loopback lets the OS pick a free port. The socket is closed
                 // before the controller uses the port, so another process could take it in between.
@@ -137,8 +137,7 @@ namespace CalmeRel.Libraries.Services
 
             return await _privoxyProcessRetryPolicy.ExecuteAsync(async ct =>
             {
-                var foundProcess = await Task.Run(() => Process.GetProcessesByName(@"privoxy").FirstOrDefault(), CancellationTS.Token);
-                return foundProcess;
+                return await Task.Run(() => Process.GetProcessesByName(@"privoxy").FirstOrDefault(), CancellationTS.Token);
             }, CancellationTS.Token);
         }
 

@@ -18,13 +18,13 @@ namespace CalmeRel.Libraries.Services
     /// <summary>
     /// Trojan service.
     /// </summary>
-    public class TrojanService : CalmeRel.Services.Service<Server>///<see cref="Server"/>
+    public class TrojanService : CalmeRel.Services.Service<Server>
     {
 
         /// <summary>
         /// <see cref="TrojanService"/> identifier.
         /// </summary>
-        public override long Id => 7L;
+        public override long Id => 7;
 
         /// <summary>
         /// <see cref="TrojanService"/> name.
@@ -73,7 +73,7 @@ namespace CalmeRel.Libraries.Services
 
             // Not awaited. The outcome reaches callers only through Connected() or
             // ErrorOccurred(), so this method returns true whatever the run does.
-            RunConnectionAsync();
+            RunConnection();
 
             await WaitForConnectionAsync();
 
@@ -87,13 +87,13 @@ namespace CalmeRel.Libraries.Services
         }
 
 
-        private async void RunConnectionAsync()
+        private async void RunConnection()
         {
             // Retries while no core process is found: 10 retries × 500 ms adds about 5 s after the
             // first lookup before giving up with null.
             _v2RayProcessRetryPolicy = Policy<Process>
                 .HandleResult(process => process == null)
-                .WaitAndRetryAsync(10, sleep => TimeSpan.FromMilliseconds(500));
+                .WaitAndRetryAsync(10, retryAttempt => TimeSpan.FromMilliseconds(500));
 
             // Missing settings fall back to empty strings. An empty ALPN still splits into a list
             // holding one empty entry, not an empty list.
@@ -164,7 +164,7 @@ namespace CalmeRel.Libraries.Services
 
                 _v2RayHandler.SetCore(config, v2RayItem);
 
-                //3 v2ray
+                // v2ray
                 _v2RayHandler.V2rayStart(_tempConfigFileName);
 
                 // Gives the core a second to read the config file before it is deleted. A failed
@@ -177,7 +177,7 @@ namespace CalmeRel.Libraries.Services
                 }
                 catch { }
 
-                //4 system proxy
+                // system proxy
 
                 SysProxyHandle.UpdateSysProxy(config, false);
 
@@ -218,10 +218,8 @@ namespace CalmeRel.Libraries.Services
         {
         return await _v2RayProcessRetryPolicy.ExecuteAsync(async ct =>
         {
-            Process foundProcess = await Task
+            return await Task
                 .Run(() => Process.GetProcessesByName("v2ray").FirstOrDefault(), CancellationTS.Token);
-
-            return foundProcess;
         }
         , CancellationTS.Token);
     }
