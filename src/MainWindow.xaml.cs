@@ -320,42 +320,40 @@ namespace CalmeRel
             FadeView(new SplashScreenPage());
         }
 
-        public static void FadeView(FrameworkElement Control)
+        public static void FadeView(FrameworkElement view)
         {
             // Design mode is checked so the designer does not run transitions on the navigator.
             if (DesignerProperties.GetIsInDesignMode(Instance)) return;
 
-            var Fader = new FadeTransition();
-
             Instance.Navigator.Duration = TimeSpan.FromMilliseconds(600);
-            Instance.Navigator.Transition = Fader;
-            Instance.Navigator.Content = Control;
+            Instance.Navigator.Transition = new FadeTransition();
+            Instance.Navigator.Content = view;
         }
 
-        public static async Task SlideViewAsync(FrameworkElement Control, bool isBack = false)
+        public static async Task SlideViewAsync(FrameworkElement view, bool isBack = false)
         {
             // Input is blocked for the length of the 500 ms slide so clicks cannot land on a page
             // that is still moving. It is restored after the same delay.
-            Control.IsHitTestVisible = false;
+            view.IsHitTestVisible = false;
 
-            var Transition = new SlideAndZoomTransition();
-            Transition.MinZoom = 1;
-            Transition.MinAlpha = 1;
-            Transition.StartSlideAt = 0.025;
-            Transition.SlideDirection = isBack ? System.Windows.FlowDirection.LeftToRight : System.Windows.FlowDirection.RightToLeft;
+            var transition = new SlideAndZoomTransition();
+            transition.MinZoom = 1;
+            transition.MinAlpha = 1;
+            transition.StartSlideAt = 0.025;
+            transition.SlideDirection = isBack ? System.Windows.FlowDirection.LeftToRight : System.Windows.FlowDirection.RightToLeft;
             // This overrides the MinAlpha of 1 set above, so the slide also fades.
-            Transition.MinAlpha = 0;
+            transition.MinAlpha = 0;
 
-            PowerEase Ease = new PowerEase();
-            Ease.EasingMode = EasingMode.EaseInOut;
+            PowerEase ease = new PowerEase();
+            ease.EasingMode = EasingMode.EaseInOut;
 
-            Instance.Navigator.Easing = Ease;
+            Instance.Navigator.Easing = ease;
             Instance.Navigator.Duration = TimeSpan.FromMilliseconds(500);
-            Instance.Navigator.Transition = Transition;
-            Instance.Navigator.Content = Control;
+            Instance.Navigator.Transition = transition;
+            Instance.Navigator.Content = view;
 
             await Task.Delay(500);
-            Control.IsHitTestVisible = true;
+            view.IsHitTestVisible = true;
         }
 
         public static void HideCloseButton()

@@ -26,11 +26,11 @@ public partial class ServerModalDialog : ModalDialog
     }
 
 
-    public async Task SlideViewAsync(FrameworkElement Control, bool isBack = false)
+    public async Task SlideViewAsync(FrameworkElement view, bool isBack = false)
     {
         // The control cannot be clicked during the slide. The 500 ms delay must match
         // Navigator.Duration.
-        Control.IsHitTestVisible = false;
+        view.IsHitTestVisible = false;
         var transition = new SlideAndZoomTransition()
         {
             MinZoom = 1,
@@ -39,16 +39,16 @@ public partial class ServerModalDialog : ModalDialog
             MinAlpha = 0
         };
 
-        var Ease = new System.Windows.Media.Animation.PowerEase();
-        Ease.EasingMode = System.Windows.Media.Animation.EasingMode.EaseInOut;
+        var ease = new System.Windows.Media.Animation.PowerEase();
+        ease.EasingMode = System.Windows.Media.Animation.EasingMode.EaseInOut;
         // Easing, duration and transition are assigned before Content, so that the change of
         // content uses them.
-        Navigator.Easing = Ease;
+        Navigator.Easing = ease;
         Navigator.Duration = TimeSpan.FromMilliseconds(500);
         Navigator.Transition = transition;
-        Navigator.Content = Control;
+        Navigator.Content = view;
         await Task.Delay(500);
-        Control.IsHitTestVisible = true;
+        view.IsHitTestVisible = true;
     }
 
     private void BtnClose_Click(object sender, RoutedEventArgs e) => this.Close();

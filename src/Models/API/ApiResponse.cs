@@ -6,10 +6,10 @@ public class ApiResponse<T>
 {
     public ApiResponse() { }
 
-    public ApiResponse(T Data, Exception Error = null)
+    public ApiResponse(T data, Exception error = null)
     {
-        Result = Data;
-        this.Error = Error;
+        Result = data;
+        Error = error;
     }
 
     public string Endpoint { get; set; }
