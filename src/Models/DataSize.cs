@@ -23,28 +23,28 @@ namespace CalmeRel.Models
         /// <summary>
         /// Binary units: 1 KB = 1024 bytes. Example: 1572864 bytes makes 1.5 MB, shown as "1.5 MB".
         /// </summary>
-        public DataSize(double Bytes = 0)
+        public DataSize(double bytes = 0)
         {
             const double tbRange = 1099511627776;
             const double gbRange = 1073741824;
             const double mbRange = 1048576;
             const double kbRange = 1024;
 
-            if (Bytes >= tbRange)
+            if (bytes >= tbRange)
             {
-                Size = Bytes / tbRange;
+                Size = bytes / tbRange;
                 Unit = SizeUnits.TB;
                 FormattedSize = string.Format("{0:0.000}", Size);
             }
-            else if (Bytes >= gbRange)
+            else if (bytes >= gbRange)
             {
-                Size = Bytes / gbRange;
+                Size = bytes / gbRange;
                 Unit = SizeUnits.GB;
                 FormattedSize = string.Format("{0:0.00}", Size);
             }
-            else if (Bytes >= mbRange)
+            else if (bytes >= mbRange)
             {
-                Size = Bytes / mbRange;
+                Size = bytes / mbRange;
                 Unit = SizeUnits.MB;
                 FormattedSize = string.Format("{0:0.0}", Size);
             }
@@ -52,7 +52,7 @@ namespace CalmeRel.Models
             {
                 // Anything under 1 MB is shown in KB with no decimals, so 300 bytes shows as "0
                 // KB".
-                Size = Bytes / kbRange;
+                Size = bytes / kbRange;
                 Unit = SizeUnits.KB;
                 FormattedSize = string.Format("{0:0}", Size);
             }

@@ -19,9 +19,6 @@ public class LanguageDictionary : ResourceDictionary
     public Style TextStyle14_Medium => (Style)(Entries["TextStyle14_Medium"]);
     public FontFamily FontMedium => ((FontFamily)Entries["FontMedium"]);
     public double FontSize => ((double)Entries["FontSize"]);
-    /// <summary>
-    /// Backed by the "FontSizeRegular" key, not a key named after the property.
-    /// </summary>
-    public double FontSize14 => ((double)Entries["FontSizeRegular"]);
+    public double FontSizeRegular => ((double)Entries["FontSizeRegular"]);
     public FlowDirection Direction => ((FlowDirection)Entries["Direction"]);
 }

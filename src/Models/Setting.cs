@@ -31,14 +31,12 @@ namespace CalmeRel.Models
             if (setting == null)
                 return null;
 
-            var val = new Setting<T>()
+            return new Setting<T>()
             {
                 Id = setting.Id,
                 Name = setting.Name,
                 Value = setting.Value != null ? (T)setting.Value : default(T)
             };
-
-            return val;
         }
 
         /// <summary>
@@ -46,14 +44,12 @@ namespace CalmeRel.Models
         /// </summary>
         public static explicit operator Setting(Setting<T> setting)
         {
-            var val = new Setting()
+            return new Setting()
             {
                 Id = setting.Id,
                 Name = setting.Name,
                 Value = setting.Value
             };
-
-            return val;
         }
     }
 

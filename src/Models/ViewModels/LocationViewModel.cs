@@ -121,7 +121,7 @@ namespace CalmeRel.Models.ViewModels
 
                 foreach (var selectedTag in tags)
                 {
-                    predicate = predicate.Or(t => t.Tags.Any(serverTags => serverTags.Id == selectedTag.Id));
+                    predicate = predicate.Or(server => server.Tags.Any(serverTag => serverTag.Id == selectedTag.Id));
                 }
 
 
