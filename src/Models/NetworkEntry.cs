@@ -8,7 +8,7 @@ namespace CalmeRel.Models
 	/// <summary>
 	/// Pairs a network from NETWORKLIST with its ids and its connections.
 	/// </summary>
-	public class INetworkEntry
+	public class NetworkEntry
 	{
 		public NETWORKLIST.INetwork INetwork { get; set; }
 		public Guid NetworkId { get; set; }
