@@ -41,18 +41,18 @@ namespace CalmeRel.Controls
             FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(ModalDialogHost), new FrameworkPropertyMetadata(typeof(ModalDialogHost)));
         }
 
-        bool _IsDisplaying = false;
+        bool _isDisplaying = false;
 
         public bool IsDisplaying
         {
-            get => _IsDisplaying;
+            get => _isDisplaying;
             // Setting the same value again does nothing, so the open and close animations play
             // only on an actual change.
             set
             {
-                if (_IsDisplaying == value)
+                if (_isDisplaying == value)
                     return;
-                _IsDisplaying = value;
+                _isDisplaying = value;
                 if (value)
                 {
                     ShowDialogHost();

@@ -59,7 +59,7 @@ namespace CalmeRel.Views.Pages
             }
             await _connectionService.ForceDisconnectAllServicesAsync();
             await _driverManagerService.InstallAllDriversAsync();
-            StartNetworkManagerAndApplySettings();
+            ApplyNetworkSettings();
             LoginAsync();
         }
 
@@ -198,7 +198,7 @@ namespace CalmeRel.Views.Pages
         /// missing DNS values or a failed IPv6 change all just end the method. The result of
         /// SetDnsAsync is ignored.
         /// </summary>
-        private async void StartNetworkManagerAndApplySettings()
+        private async void ApplyNetworkSettings()
         {
             var internetNic = NicHelper.GetDefaultNetwork();
             if (internetNic is null)
