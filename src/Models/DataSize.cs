@@ -59,7 +59,7 @@ namespace CalmeRel.Models
         }
 
         /// <summary>
-        /// 返回字节大小
+        /// Gives the scaled Size in Unit, not the byte count.
         /// </summary>
         /// <param name="d"></param>
         public static implicit operator double(DataSize d) => d.Size;

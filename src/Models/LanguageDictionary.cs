@@ -15,10 +15,10 @@ public class LanguageDictionary : ResourceDictionary
     public CultureInfo Culture => new((string)Entries["Culture"]);
     public string CountryCode => (string)Entries["CountryCode"];
     public Languages LanguageName => (Languages)Entries["LanguageName"];
-    public FontFamily FontRegular => ((FontFamily)Entries["FontRegular"]);
-    public Style TextStyle14_Medium => (Style)(Entries["TextStyle14_Medium"]);
-    public FontFamily FontMedium => ((FontFamily)Entries["FontMedium"]);
-    public double FontSize => ((double)Entries["FontSize"]);
-    public double FontSizeRegular => ((double)Entries["FontSizeRegular"]);
-    public FlowDirection Direction => ((FlowDirection)Entries["Direction"]);
+    public FontFamily FontRegular => (FontFamily)Entries["FontRegular"];
+    public Style TextStyle14_Medium => (Style)Entries["TextStyle14_Medium"];
+    public FontFamily FontMedium => (FontFamily)Entries["FontMedium"];
+    public double FontSize => (double)Entries["FontSize"];
+    public double FontSizeRegular => (double)Entries["FontSizeRegular"];
+    public FlowDirection Direction => (FlowDirection)Entries["Direction"];
 }

@@ -7,7 +7,7 @@ namespace CalmeRel.Models
     /// <summary>
     /// Fields shared by every server type; protocol-specific data lives in the derived classes.
     /// </summary>
-    public class ServerBase : IServer, IEntity
+    public class ServerBase : IServer
     {
         public Nullable<System.Int64> Id { get; set; }
 

@@ -43,10 +43,10 @@ namespace CalmeRel.Repositories
         public virtual T Add(T entity, bool notifyCollectionUpdated = false)
         {
             BeginTrans();
-            var result = Collection.Insert(entity);
+            var id = Collection.Insert(entity);
             // The row is read back by the id Insert returned, so the item handed back carries any
             // id the database assigned.
-            var item = Collection.FindById(result);
+            var item = Collection.FindById(id);
 
             if (notifyCollectionUpdated)
                 OnCollectionUpdated?.Invoke();

@@ -13,7 +13,7 @@ namespace CalmeRel.Repositories
         /// <summary>
         /// Overload that takes the API root object directly.
         /// </summary>
-        void Sync(ServerListRootObject servers);
+        void Sync(ServerListRootObject serversRoot);
         /// <summary>
         /// Maps server id to OrderIndex.
         /// </summary>

@@ -53,10 +53,9 @@ public class LocalSettingRepository : BaseRepository<Setting>, ILocalSettingRepo
     /// <inheritdoc />
     public Setting<T> FindByName<T>(string name)
     {
-        var entity = Collection.FindOne(s => s.Name == name);
         // A stored record that is not a Setting of T makes this cast throw; a missing name yields
         // null.
-        return (Setting<T>)entity;
+        return (Setting<T>)Collection.FindOne(s => s.Name == name);
     }
 
     /// <inheritdoc />

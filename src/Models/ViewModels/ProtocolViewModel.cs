@@ -36,7 +36,7 @@ namespace CalmeRel.Models.ViewModels
         {
             get
             {
-                return string.IsNullOrEmpty(ServiceInfo.Description) == false;
+                return !string.IsNullOrEmpty(ServiceInfo.Description);
             }
         }
 

@@ -112,7 +112,7 @@ namespace CalmeRel.Models.ViewModels
             Candle2On = false;
             Candle3On = false;
 
-            if ((reply == null) || reply.Status != IPStatus.Success)
+            if (reply == null || reply.Status != IPStatus.Success)
             {
                 PingRoundtripTime = null;
                 IsPingFaulted = true;
@@ -158,7 +158,7 @@ namespace CalmeRel.Models.ViewModels
 
 
 
-        public System.Collections.ObjectModel.ObservableCollection<API.Tag> Tags { get; set; }
+        public ObservableCollection<API.Tag> Tags { get; set; }
         public bool IsPremiumServer { get; set; }
 
 
