@@ -29,7 +29,7 @@ namespace CalmeRel.Services
 		private static string _serviceRootDir = Config.ServicesDirectory + "\\OpenVPN";
 		private static string _processName = "openvpn";
 		private static string _serviceFileName = _serviceRootDir + "\\" + _processName + ".exe";
-		private Regex logRegex = new Regex("^(?<DayOfWeek>Sat|Sun|Mon|Tue|Wed|Thu|Fri)" +
+		private Regex _logRegex = new Regex("^(?<DayOfWeek>Sat|Sun|Mon|Tue|Wed|Thu|Fri)" +
 								 "\\s(?<Month>Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sep|Oct|Nov|Dec)" +
 							     "\\s(?<Day>0[1-9]|[12][0-9]|3[01])\\s(?<Time>(?<Hour>[0-1]?[0-9]|2[0-3]):(?<Minute>[0-5][0-9])" +
 								 ":(?<Second>[0-5][0-9]))\\s(?<Year>\\d{4})\\s:?\\s?(?<Message>.*)$");
@@ -58,8 +58,8 @@ namespace CalmeRel.Services
 			_process.Start();
 
 			_processIoManager = new ProcessIoManager(_process);
-			_processIoManager.StderrTextRead += ProcessIoMgr_StdoutTextRead;
-			_processIoManager.StdoutTextRead += ProcessIoMgr_StdoutTextRead;
+			_processIoManager.StderrTextRead += ProcessIoManager_TextRead;
+			_processIoManager.StdoutTextRead += ProcessIoManager_TextRead;
 			_processIoManager.StartProcessOutputRead();
 
 			await Task.Delay(2000);
@@ -81,7 +81,7 @@ namespace CalmeRel.Services
 
 		private void KillProcesses()
 		{
-			var processes = Process.GetProcesses().Where(x => x.ProcessName == "openvpn");
+			var processes = Process.GetProcesses().Where(x => x.ProcessName == _processName);
 
 			try
 			{
@@ -98,8 +98,8 @@ namespace CalmeRel.Services
 
 			if (_processIoManager != null)
 			{
-				_processIoManager.StderrTextRead -= ProcessIoMgr_StdoutTextRead;
-				_processIoManager.StdoutTextRead -= ProcessIoMgr_StdoutTextRead;
+				_processIoManager.StderrTextRead -= ProcessIoManager_TextRead;
+				_processIoManager.StdoutTextRead -= ProcessIoManager_TextRead;
 
 				try
 				{
@@ -130,8 +130,8 @@ namespace CalmeRel.Services
 		{
 			if (_processIoManager != null)
 			{
-				_processIoManager.StderrTextRead -= ProcessIoMgr_StdoutTextRead;
-				_processIoManager.StdoutTextRead -= ProcessIoMgr_StdoutTextRead;
+				_processIoManager.StderrTextRead -= ProcessIoManager_TextRead;
+				_processIoManager.StdoutTextRead -= ProcessIoManager_TextRead;
 
 				try
 				{
@@ -161,7 +161,7 @@ namespace CalmeRel.Services
 			}
 		}
 
-		private void ProcessIoMgr_StdoutTextRead(string log)
+		private void ProcessIoManager_TextRead(string log)
 		{
 			Console.WriteLine(log);
 			if (log is null || log.Trim() == string.Empty)
@@ -178,7 +178,7 @@ namespace CalmeRel.Services
 				_processIoManager.WriteStdin(_password);
 			}
 
-			Match match = logRegex.Match(log);
+			Match match = _logRegex.Match(log);
 
 			if (!match.Success)
 				return;
@@ -275,9 +275,9 @@ namespace CalmeRel.Services
 
 		private async Task CreateProfileAsync()
 		{
-			string filePath = Path.GetTempPath();
+			string tempDirectory = Path.GetTempPath();
 			string fileName = Path.ChangeExtension(Guid.NewGuid().ToString(), "ovpn");
-			_profileTempFileName = Path.Combine(filePath, fileName);
+			_profileTempFileName = Path.Combine(tempDirectory, fileName);
 
 			// store the profile
 			var profile = ConnectionServer.UdpProfile.IsNullOrEmpty() ? ConnectionServer.TcpProfile : ConnectionServer.UdpProfile;
@@ -305,7 +305,7 @@ namespace CalmeRel.Services
 
 		private void KillRunningProcesses()
 		{
-			var processes = Process.GetProcesses().Where(x => x.ProcessName.ToLower() == "openvpn");
+			var processes = Process.GetProcesses().Where(x => x.ProcessName.ToLower() == _processName);
 
 			foreach (var proc in processes)
 			{

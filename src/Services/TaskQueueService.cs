@@ -7,16 +7,16 @@ namespace CalmeRel.Services
 {
 	public class TaskQueueService
 	{
-		private List<ITask> Tasks = new List<ITask>();
+		private List<ITask> _tasks = new List<ITask>();
 
 		public void AddTask(ITask task)
 		{
-			Tasks.Add(task);
+			_tasks.Add(task);
 		}
 
 		public async Task RunTasksAsync()
 		{
-			foreach (var task in Tasks)
+			foreach (var task in _tasks)
 			{
 				await task.RunAsync();
 			}

@@ -55,8 +55,6 @@ namespace CalmeRel.Services
 			{
 				if (!Directory.Exists(_serviceRootDir)) Directory.CreateDirectory(_serviceRootDir);
 
-				RasVpnStrategy vpnStrategy = RasVpnStrategy.IkeV2Only;
-				RasEncryptionType encryptionType = RasEncryptionType.RequireMax;
 				var device = RasDevice.GetDevices()
 										  .Where(device => device.DeviceType == RasDeviceType.Vpn)
 										  .Where(device => device.Name.ToLower().Contains("ikev2"))
@@ -77,15 +75,14 @@ namespace CalmeRel.Services
 
 				entry.PhoneNumber = ConnectionServer.Address;
 				entry.Device = device;
-				entry.VpnStrategy = vpnStrategy;
+				entry.VpnStrategy = RasVpnStrategy.IkeV2Only;
 				entry.Options.ReconnectIfDropped = true;
-				entry.EncryptionType = encryptionType;
+				entry.EncryptionType = RasEncryptionType.RequireMax;
 				entry.Options.UseLogOnCredentials = false;
 				entry.Options.Internet = true;
 				entry.Options.CacheCredentials = false;
 				entry.Options.DoNotUseRasCredentials = true;
-				entry.DnsAddress = IPAddress.Parse("8.8.8.8");
-				entry.IPAddress = IPAddress.Parse("0.0.0.0");
+				entry.IPAddress = IPAddress.Any;
 				entry.DnsAddress = IPAddress.Parse("8.8.8.8");
 				entry.DnsAddressAlt = IPAddress.Parse("8.8.4.4");
 				entry.Update();

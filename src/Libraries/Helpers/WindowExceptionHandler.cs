@@ -11,19 +11,19 @@ namespace CalmeRel.Libraries.Helpers
         /// <summary>
         /// Static, so only the first exception of the whole process is logged and shown.
         /// </summary>
-        static bool AlreadyReported;
+        static bool _alreadyReported;
 
         public override void OnUnhandledException(Exception e)
         {
             // There can be multiple exception being thrown at the same time.
             // We want the first exception alone to be reported by the user because
             // mostly the latest exception will only be there because of the first one.
-            if (AlreadyReported)
+            if (_alreadyReported)
                 return;
 
             // Set before logging, so an exception thrown while writing the log is not handled
             // again.
-            AlreadyReported = true;
+            _alreadyReported = true;
 
             string innerMessages = e.GetAllMessages();
 
@@ -36,13 +36,13 @@ namespace CalmeRel.Libraries.Helpers
                 File.Create(errorLogPath).Dispose();
             }
 
-            using (StreamWriter w = File.AppendText(errorLogPath))
+            using (StreamWriter writer = File.AppendText(errorLogPath))
             {
-                w.WriteLine("===========Start(" + DateTime.Now.ToString() + ")============= ");
+                writer.WriteLine("===========Start(" + DateTime.Now.ToString() + ")============= ");
 
-                w.WriteLine($"{e}\n\n{innerMessages}");
+                writer.WriteLine($"{e}\n\n{innerMessages}");
 
-                w.WriteLine("===========End=============");
+                writer.WriteLine("===========End=============");
             }
 
             // Queued on the UI thread. The main window exits before the exception window is shown.

@@ -1,5 +1,6 @@
 using CalmeRel.Controllers;
 using CalmeRel.Converters;
+using CalmeRel.Libraries.Models.API;
 using CalmeRel.Models;
 using CalmeRel.Models.API;
 using CalmeRel.Repositories;
@@ -36,7 +37,7 @@ namespace CalmeRel.Libraries.Services
         private readonly IMessageService _messageService;
         private readonly IUserManagerService _userManagerService;
         private readonly IMemoryCache _memoryCache;
-        private System.Timers.Timer requestTimer;
+        private Timer _requestTimer;
 
         private string _username;
         private string _password;
@@ -48,7 +49,7 @@ namespace CalmeRel.Libraries.Services
 
         public event Action OnTerminated;
 
-        public event Action<CalmeRel.Libraries.Models.API.Plan> OnPlanChanged;
+        public event Action<Plan> OnPlanChanged;
 
         public event Action<Link> OnLinkChanged;
 
@@ -62,7 +63,7 @@ namespace CalmeRel.Libraries.Services
 
         public event Action<Message> OnFlashMessageReceived;
 
-        public event Action<CalmeRel.Libraries.Models.API.SoftwareUpdate> OnSoftwareUpdateChanged;
+        public event Action<SoftwareUpdate> OnSoftwareUpdateChanged;
 
         public Account UserAccount { get; private set; }
 
@@ -88,16 +89,16 @@ namespace CalmeRel.Libraries.Services
 
             // Retries forever with a stepped backoff: attempts 1-3 wait 1 s, 4-6 wait 5 s, 7-10
             // wait 10 s, 11-20 wait 20 s, then 30 s each. Attempt 12, for example, waits 20 s.
-            _connectionRetryPolicy = Policy.Handle<Exception>().WaitAndRetryForeverAsync((times, exp) =>
+            _connectionRetryPolicy = Policy.Handle<Exception>().WaitAndRetryForeverAsync((retryAttempt, context) =>
             {
                 TimeSpan ts;
-                if (times <= 3)
+                if (retryAttempt <= 3)
                     ts = TimeSpan.FromSeconds(1);
-                else if (times <= 6)
+                else if (retryAttempt <= 6)
                     ts = TimeSpan.FromSeconds(5);
-                else if (times <= 10)
+                else if (retryAttempt <= 10)
                     ts = TimeSpan.FromSeconds(10);
-                else if (times <= 20)
+                else if (retryAttempt <= 20)
                     ts = TimeSpan.FromSeconds(20);
                 else ts = TimeSpan.FromSeconds(30);
 
@@ -128,9 +129,9 @@ namespace CalmeRel.Libraries.Services
 
             // StopAsync is called only while the connection is live or starting. DisposeAsync runs
             // in every state.
-            if (_connection.State == Microsoft.AspNetCore.SignalR.Client.HubConnectionState.Connected ||
-                _connection.State == Microsoft.AspNetCore.SignalR.Client.HubConnectionState.Connecting ||
-                _connection.State == Microsoft.AspNetCore.SignalR.Client.HubConnectionState.Reconnecting)
+            if (_connection.State == HubConnectionState.Connected ||
+                _connection.State == HubConnectionState.Connecting ||
+                _connection.State == HubConnectionState.Reconnecting)
             {
                 await _connection.StopAsync();
             }
@@ -302,11 +303,11 @@ namespace CalmeRel.Libraries.Services
                 .AddNewtonsoftJsonProtocol()
                 .Build();
 
-            _connection.On<CalmeRel.Models.API.Message>("OnMessageReceived", MessageReceived);
-            _connection.On<CalmeRel.Models.API.Message>("OnFlashMessageReceived", message => OnFlashMessageReceived?.Invoke(message));
+            _connection.On<Message>("OnMessageReceived", MessageReceived);
+            _connection.On<Message>("OnFlashMessageReceived", message => OnFlashMessageReceived?.Invoke(message));
             _connection.On<Link>("OnLinkChanged", LinkChanged);
-            _connection.On<CalmeRel.Libraries.Models.API.Plan>("OnPlanChanged", PlanChanged);
-            _connection.On<CalmeRel.Libraries.Models.API.SoftwareUpdate>("OnSoftwareUpdateChanged", SoftwareUpdateChanged);
+            _connection.On<Plan>("OnPlanChanged", PlanChanged);
+            _connection.On<SoftwareUpdate>("OnSoftwareUpdateChanged", SoftwareUpdateChanged);
             _connection.On<string>("OnSettingChanged", SettingChanged);
             _connection.On<string>("OnServerChanged", ServerChanged);
             _connection.On<string>("OnServiceChanged", ServiceChanged);
@@ -357,7 +358,7 @@ namespace CalmeRel.Libraries.Services
             OnServerChanged?.Invoke(server);
         }
 
-        private void PlanChanged(CalmeRel.Libraries.Models.API.Plan plan)
+        private void PlanChanged(Plan plan)
         {
             _planRepository.AddOrUpdate(plan);
 
@@ -371,14 +372,14 @@ namespace CalmeRel.Libraries.Services
             OnLinkChanged?.Invoke(link);
         }
 
-        private void MessageReceived(CalmeRel.Models.API.Message message)
+        private void MessageReceived(Message message)
         {
             _messageRepository.Sync(new[] { message });
 
             OnMessageReceived?.Invoke(message);
         }
 
-        private void SoftwareUpdateChanged(CalmeRel.Libraries.Models.API.SoftwareUpdate softwareUpdate)
+        private void SoftwareUpdateChanged(SoftwareUpdate softwareUpdate)
         {
             _softwareUpdateRepository.Sync(softwareUpdate);
 
@@ -477,12 +478,12 @@ namespace CalmeRel.Libraries.Services
         /// </summary>
         private void StartRequestTimer()
         {
-            if (requestTimer != null && requestTimer.Enabled)
+            if (_requestTimer != null && _requestTimer.Enabled)
                 return;
 
-            requestTimer = new Timer(TimeSpan.FromMinutes(5).TotalMilliseconds);
-            requestTimer.Elapsed += RequestTimer_Elapsed;
-            requestTimer.Start();
+            _requestTimer = new Timer(TimeSpan.FromMinutes(5).TotalMilliseconds);
+            _requestTimer.Elapsed += RequestTimer_Elapsed;
+            _requestTimer.Start();
         }
 
         /// <summary>
@@ -495,13 +496,13 @@ namespace CalmeRel.Libraries.Services
 
         private void StopRequestTimer()
         {
-            if (requestTimer != null)
+            if (_requestTimer != null)
             {
-                requestTimer.Elapsed -= RequestTimer_Elapsed;
-                requestTimer.Enabled = false;
-                requestTimer.Stop();
-                requestTimer.Dispose();
-                requestTimer = null;
+                _requestTimer.Elapsed -= RequestTimer_Elapsed;
+                _requestTimer.Enabled = false;
+                _requestTimer.Stop();
+                _requestTimer.Dispose();
+                _requestTimer = null;
             }
         }
 

@@ -89,9 +89,9 @@ namespace CalmeRel.Libraries.Services
         /// </summary>
         private void SetServiceAutomatically()
         {
-            var protocolSelectionType = _localSettingRepository.FindByName<int>("ProtocolSelectionType");
+            var protocolSelectionTypeSetting = _localSettingRepository.FindByName<int>("ProtocolSelectionType");
 
-            var protocolSelectionOption = (ProtocolSelectionTypes)protocolSelectionType.Value;
+            var protocolSelectionOption = (ProtocolSelectionTypes)protocolSelectionTypeSetting.Value;
 
 
 
@@ -111,7 +111,7 @@ namespace CalmeRel.Libraries.Services
                 service = orderedServices.FirstOrDefault(s => s.Info.IsRecommended);
             }
 
-            ////  no eligible service
+            //  no eligible service
             if (service == null)
             {
                 service = orderedServices.First();
@@ -244,7 +244,7 @@ namespace CalmeRel.Libraries.Services
 
 
                     var availableServers = new List<IServer>();
-                    foreach (var server in servers!)
+                    foreach (var server in servers)
                     {
                         //  Verify that the free servers are only added for free accounts
                         if (isFreeAccount && !server.Groups.Contains(1))
@@ -284,13 +284,13 @@ namespace CalmeRel.Libraries.Services
                 // country name.
                 locations = locations.OrderByDescending(l => l.Servers.Count).ThenBy(l => l.Country.Name).ToList();
 
-                service.SetLocations(locations!);
+                service.SetLocations(locations);
                 service.SetInfo(serviceInfo);
 
                 Services.Add(service);
             }
 
-            //  if the service is null, or if the selected service is not in the list of services while idle, set service automaticaly.
+            //  if the service is null, or if the selected service is not in the list of services while idle, set service automatically.
             // Before the first sync has stored both servers and services there is nothing to choose.
             if (Services.Any() && (Service == null || (!Services.Any(s => s.Id == Service.Id) && State == ConnectionStates.Idle)))
             {
@@ -414,12 +414,12 @@ namespace CalmeRel.Libraries.Services
         {
             // Persisting these lets SetServiceAutomatically and SetServerAutomatically restore
             // this choice later.
-            var lastConnectedServiceId = _localSettingRepository.FindByName<long>("LastConnectedServiceId");
-            var lastConnectedServerId = _localSettingRepository.FindByName<long>("LastConnectedServerId");
-            lastConnectedServiceId.Value = Service.Id;
-            lastConnectedServerId.Value = Server.Id.Value;
-            _localSettingRepository.Update(lastConnectedServiceId);
-            _localSettingRepository.Update(lastConnectedServerId);
+            var lastConnectedServiceIdSetting = _localSettingRepository.FindByName<long>("LastConnectedServiceId");
+            var lastConnectedServerIdSetting = _localSettingRepository.FindByName<long>("LastConnectedServerId");
+            lastConnectedServiceIdSetting.Value = Service.Id;
+            lastConnectedServerIdSetting.Value = Server.Id.Value;
+            _localSettingRepository.Update(lastConnectedServiceIdSetting);
+            _localSettingRepository.Update(lastConnectedServerIdSetting);
 
             OnConnected?.Invoke();
         }

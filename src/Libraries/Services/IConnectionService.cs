@@ -18,7 +18,7 @@ namespace CalmeRel.Libraries.Services
         /// <summary>
         /// Must run before Services, Service or Server are read.
         /// </summary>
-        public void InitializeServices();
+        void InitializeServices();
         List<IService> Services { get; }
         IService Service { get; }
 

@@ -84,7 +84,7 @@ namespace CalmeRel.Libraries.Services
 
                 await Task.Run(() => _shadowSocksController.Start(shadowSocksServer, localPort));
 
-                _privoxyProcess = await WaitForPrivoxyProcess();
+                _privoxyProcess = await WaitForPrivoxyProcessAsync();
                 if (_privoxyProcess == null)
                 {
                     Canceled(CancelReason.ErrorOccurred, "Unable to run Privoxy process.");
@@ -132,7 +132,7 @@ namespace CalmeRel.Libraries.Services
             }
         }
 
-        private async Task<Process> WaitForPrivoxyProcess()
+        private async Task<Process> WaitForPrivoxyProcessAsync()
         {
 
             return await _privoxyProcessRetryPolicy.ExecuteAsync(async ct =>

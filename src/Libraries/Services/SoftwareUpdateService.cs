@@ -17,7 +17,7 @@ namespace CalmeRel.Libraries.Services
         {
             _clientService = clientService;
             _softwareUpdateRepository = softwareUpdateRepository;
-            _clientService.OnSoftwareUpdateChanged += OnSoftwareUpdateChanged;
+            _clientService.OnSoftwareUpdateChanged += ClientService_OnSoftwareUpdateChanged;
             SoftwareUpdate = _softwareUpdateRepository.GetSoftwareUpdate();
         }
 
@@ -25,7 +25,7 @@ namespace CalmeRel.Libraries.Services
         /// A null update is ignored. A different UpdatedAt counts as a new release and resets the
         /// shown flag, so the notice fires again.
         /// </summary>
-        private void OnSoftwareUpdateChanged(SoftwareUpdate newSoftwareUpdate)
+        private void ClientService_OnSoftwareUpdateChanged(SoftwareUpdate newSoftwareUpdate)
         {
             if (newSoftwareUpdate == null)
                 return;

@@ -40,7 +40,7 @@ namespace CalmeRel.Libraries.Services
         /// <summary>
         /// Trojan process.
         /// </summary>
-        private Process _v2rayProcess;
+        private Process _v2RayProcess;
 
         /// <summary>
         /// Server setting repository.
@@ -97,7 +97,7 @@ namespace CalmeRel.Libraries.Services
 
             // Missing settings fall back to empty strings. An empty ALPN still splits into a list
             // holding one empty entry, not an empty list.
-            var lordanorAllowInSecure = _serverSettingRepository.FindValueByName("LordanorAllowInsecure") ?? string.Empty;
+            var lordanorAllowInsecure = _serverSettingRepository.FindValueByName("LordanorAllowInsecure") ?? string.Empty;
 
             var defaultAlpn = _serverSettingRepository.FindValueByName("LordanorAlpn") ?? string.Empty;
             var alpn = defaultAlpn.Split(',').ToList();
@@ -115,7 +115,7 @@ namespace CalmeRel.Libraries.Services
                 id = ConnectionServer.Password,
                 address = ConnectionServer.Address,
                 headerType = "none",
-                allowInsecure = lordanorAllowInSecure,
+                allowInsecure = lordanorAllowInsecure,
                 alpn = alpn,
                 coreType = ECoreType.v2fly_v5,
                 configType = EConfigType.Trojan,
@@ -184,19 +184,19 @@ namespace CalmeRel.Libraries.Services
                 Global.reloadV2ray = false;
 
                 // Any process named "v2ray" counts. The first match is taken.
-                _v2rayProcess = await WaitForV2RayProcessAsync();
+                _v2RayProcess = await WaitForV2RayProcessAsync();
 
                 // Null means nothing was found after all retries. HasExited covers a core that
                 // quit right after starting.
-                if (_v2rayProcess == null || _v2rayProcess.HasExited)
+                if (_v2RayProcess == null || _v2RayProcess.HasExited)
                 {
                     ErrorOccurred("Unable to run Lordanor process.");
                     return;
                 }
 
                 // Exited is raised only when EnableRaisingEvents is true.
-                _v2rayProcess.EnableRaisingEvents = true;
-                _v2rayProcess.Exited += ProcessExited;
+                _v2RayProcess.EnableRaisingEvents = true;
+                _v2RayProcess.Exited += ProcessExited;
             }
             catch (Exception ex)
             {
@@ -212,7 +212,7 @@ namespace CalmeRel.Libraries.Services
         }
 
         /// <summary>
-        /// Waits for <see cref="_v2rayProcess"/> to become non-null or until number of retries exceeds and then return the Process.
+        /// Polls for a process named "v2ray" until one is found or the retries run out; null if none is found.
         /// </summary>
         private async Task<Process> WaitForV2RayProcessAsync()
         {
@@ -250,19 +250,19 @@ namespace CalmeRel.Libraries.Services
                 }
             }
 
-            if (_v2rayProcess != null)
+            if (_v2RayProcess != null)
             {
                 // Unsubscribe before killing, so this teardown does not re-enter ProcessExited.
-                _v2rayProcess.Exited -= ProcessExited;
-                _v2rayProcess.Refresh();
+                _v2RayProcess.Exited -= ProcessExited;
+                _v2RayProcess.Refresh();
 
-                if (!_v2rayProcess.HasExited)
+                if (!_v2RayProcess.HasExited)
                 {
-                    _v2rayProcess.TryKill();
+                    _v2RayProcess.TryKill();
                 }
 
-                _v2rayProcess.Dispose();
-                _v2rayProcess = null;
+                _v2RayProcess.Dispose();
+                _v2RayProcess = null;
             }
 
             SysProxyHandle.ResetIEProxy();
@@ -295,8 +295,8 @@ namespace CalmeRel.Libraries.Services
 
             // Each connect gets its own file: the temp folder plus a new GUID with a ".json"
             // extension.
-            _tempConfigFileName = System.IO.Path.GetTempPath();
-            var fileName = System.IO.Path.ChangeExtension(Guid.NewGuid().ToString(), "json");
+            _tempConfigFileName = Path.GetTempPath();
+            var fileName = Path.ChangeExtension(Guid.NewGuid().ToString(), "json");
             _tempConfigFileName = Path.Combine(_tempConfigFileName, fileName);
 
             using (var outputFile = new StreamWriter(_tempConfigFileName))
@@ -314,9 +314,9 @@ namespace CalmeRel.Libraries.Services
         public override async Task DisconnectAsync(ConnectionDropReason connectionDropReason)
         {
             // Detached first, so the exit caused by Dispose is not reported as an unexpected drop.
-            if (_v2rayProcess != null)
+            if (_v2RayProcess != null)
             {
-                _v2rayProcess.Exited -= ProcessExited;
+                _v2RayProcess.Exited -= ProcessExited;
             }
 
             Progress = ConnectionProgress.Disconnecting;

@@ -11,15 +11,15 @@ namespace CalmeRel.Libraries.Tasks
     public class DnsTask : ITask
     {
         private readonly IServerSettingRepository _serverSettingRepository;
-        private string primaryDns;
-        private string secondaryDns;
+        private string _primaryDns;
+        private string _secondaryDns;
         public DnsTask(IServerSettingRepository serverSettingRepository)
         {
             _serverSettingRepository = serverSettingRepository;
 
             //  Find the DNS
-            primaryDns = _serverSettingRepository.FindValueByName("PrimaryDns");
-            secondaryDns = _serverSettingRepository.FindValueByName("SecondaryDns");
+            _primaryDns = _serverSettingRepository.FindValueByName("PrimaryDns");
+            _secondaryDns = _serverSettingRepository.FindValueByName("SecondaryDns");
         }
 
         public bool ContinueOnFailure => true;

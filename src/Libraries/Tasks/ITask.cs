@@ -15,7 +15,7 @@ namespace CalmeRel.Libraries.Tasks
         /// <summary>
         /// Expected length of the task.
         /// </summary>
-        public TimeSpan Duration { get; }
+        TimeSpan Duration { get; }
         /// <summary>
         /// When true, the queue goes on to later tasks even if this one fails.
         /// </summary>
