@@ -1,7 +1,7 @@
 namespace CalmeRel
 {
     /// <summary>
-    /// Animation left direction.
+    /// The side a view slides in from.
     /// </summary>
     public enum AnimationSlideInDirection
     {

@@ -180,8 +180,7 @@ namespace CalmeRel
 
                 await Dispatcher.BeginInvoke(() =>
                 {
-                    ConnectionFailedPage connectionFailedPage = new ConnectionFailedPage(errorMessage);
-                    FadeView(connectionFailedPage);
+                    FadeView(new ConnectionFailedPage(errorMessage));
                 });
             }
             else
@@ -229,13 +228,11 @@ namespace CalmeRel
             {
                 if (connectionProgress == ConnectionProgress.Connecting)
                 {
-                    ConnectingPage connectingPage = new ConnectingPage();
-                    FadeView(connectingPage);
+                    FadeView(new ConnectingPage());
                 }
                 else if (connectionProgress == ConnectionProgress.Connected)
                 {
-                    ConnectedPage connectedPage = new ConnectedPage();
-                    FadeView(connectedPage);
+                    FadeView(new ConnectedPage());
                 }
                 else if (connectionProgress == ConnectionProgress.Disconnected)
                 {
@@ -411,11 +408,11 @@ namespace CalmeRel
             }
         }
 
-        private async void menuExit_Click(object sender, RoutedEventArgs e)
+        private async void MenuExit_Click(object sender, RoutedEventArgs e)
         {
             // The menu item stays disabled while an exit is pending so repeated clicks cannot
             // start several ExitAsync calls. Only the "No" answer re-enables it.
-            exitMenuItem.IsEnabled = false;
+            _exitMenuItem.IsEnabled = false;
             App.ShowWindow();
 
             // A confirmation is asked only while the connection is Busy, since exiting then drops
@@ -429,7 +426,7 @@ namespace CalmeRel
                 });
                 exitDialog.AddButton(DialogButtonTypes.Secondary, "No", () =>
                 {
-                    exitMenuItem.IsEnabled = true;
+                    _exitMenuItem.IsEnabled = true;
                 });
                 await exitDialog.ShowDialogAsync();
             }
@@ -481,14 +478,14 @@ namespace CalmeRel
         /// This is set from the Initialized event because the item lives in a resource ContextMenu
         /// and gets no generated field from x:Name.
         /// </summary>
-        MenuItem exitMenuItem;
+        private MenuItem _exitMenuItem;
 
-        private void menuExit_Initialized(object sender, EventArgs e)
+        private void MenuExit_Initialized(object sender, EventArgs e)
         {
-            exitMenuItem = sender as MenuItem;
+            _exitMenuItem = sender as MenuItem;
         }
 
-        private void menuShowProgram_Click(object sender, RoutedEventArgs e)
+        private void MenuShowProgram_Click(object sender, RoutedEventArgs e)
         {
             App.ShowWindow();
         }

@@ -121,9 +121,9 @@ namespace CalmeRel.Controls
             base.OnApplyTemplate();
             // The template must contain an Ellipse named "Ellipse" holding both storyboards as
             // resources, or the lookups below throw.
-            System.Windows.Shapes.Ellipse el = GetTemplateChild("Ellipse") as System.Windows.Shapes.Ellipse;
-            _arcStoryboard = (Storyboard)el.Resources["ArcStoryboard"];
-            _angleRotationStoryboard = (Storyboard)el.Resources["AngleRotationStoryboard"];
+            System.Windows.Shapes.Ellipse ellipse = GetTemplateChild("Ellipse") as System.Windows.Shapes.Ellipse;
+            _arcStoryboard = (Storyboard)ellipse.Resources["ArcStoryboard"];
+            _angleRotationStoryboard = (Storyboard)ellipse.Resources["AngleRotationStoryboard"];
             // This covers IsLoading being set before the template existed, when the change handler
             // could not yet start the animation.
             if (this.IsLoading)

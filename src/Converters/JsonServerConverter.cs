@@ -17,9 +17,9 @@ namespace CalmeRel.Converters
             // The payload is expected to be a single-property object whose property name is the
             // service name and whose value is that service's server data.
             JObject obj = JObject.Load(reader);
-            JProperty j = (JProperty)obj.Root.First;
-            string serviceName = j.Name;
-            JToken serverData = j.Value;
+            JProperty property = (JProperty)obj.Root.First;
+            string serviceName = property.Name;
+            JToken serverData = property.Value;
 
             // The service name picks a nested type named Server inside a class under
             // CalmeRel.Models; an unknown name yields null instead of throwing.

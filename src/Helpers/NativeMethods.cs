@@ -9,7 +9,7 @@ namespace CalmeRel.Helpers
     static class NativeMethods
     {
         /// <summary>
-        /// Retreives the IPv4 routing table.
+        /// Retrieves the IPv4 routing table.
         /// </summary>
         [DllImport("iphlpapi", CharSet = CharSet.Auto)]
         public static extern int GetIpForwardTable(IntPtr pIpForwardTable,

@@ -8,11 +8,11 @@ public class RouteHelper
 {
     public static IPv4RouteEntry GetDefaultRoute()
     {
-        List<IPv4RouteEntry> rts = RouteWrapper.GetRouteTable();
+        List<IPv4RouteEntry> routes = RouteWrapper.GetRouteTable();
 
-        foreach (IPv4RouteEntry rt in rts)
-            if (rt.DestinationIP.Equals(IPAddress.Parse("0.0.0.0")) && rt.SubnetMask.Equals(IPAddress.Parse("0.0.0.0")))
-                return rt;
+        foreach (IPv4RouteEntry route in routes)
+            if (route.DestinationIP.Equals(IPAddress.Any) && route.SubnetMask.Equals(IPAddress.Any))
+                return route;
 
         return null;
     }

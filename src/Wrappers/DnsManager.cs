@@ -18,7 +18,7 @@ namespace CalmeRel.Wrappers
             this.Nic = nic;
         }
 
-        public bool SetDNS(string primaryDns = null, string secondaryDns = null)
+        public bool SetDns(string primaryDns = null, string secondaryDns = null)
         {
             try
             {
@@ -40,7 +40,7 @@ namespace CalmeRel.Wrappers
                 if (dnsConfig is not null)
                 {
                     var setDnsParams = dnsConfig.GetMethodParameters("SetDNSServerSearchOrder");
-                    // Passing both values as null clears the static list, which UnsetDNS relies
+                    // Passing both values as null clears the static list, which UnsetDns relies
                     // on.
                     if (primaryDns is null && secondaryDns is null)
                         setDnsParams["DNSServerSearchOrder"] = null;
@@ -59,9 +59,9 @@ namespace CalmeRel.Wrappers
             return false;
         }
 
-        public bool UnsetDNS()
+        public bool UnsetDns()
         {
-            return SetDNS(null, null);
+            return SetDns(null, null);
         }
 
         public string[] GetCurrentDns()

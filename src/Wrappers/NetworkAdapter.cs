@@ -87,9 +87,9 @@ namespace CalmeRel.Wrappers
             // These casts throw if WMI returns null for the property.
             var dhcp = (bool)ConfigMO["DHCPEnabled"];
 
-            IPAddress = ips is null ? null : ips.FirstOrDefault();
-            SubnetMask = subnets is null ? null : subnets.FirstOrDefault();
-            DefaultGateway = gateways is null ? null : gateways.FirstOrDefault();
+            IPAddress = ips?.FirstOrDefault();
+            SubnetMask = subnets?.FirstOrDefault();
+            DefaultGateway = gateways?.FirstOrDefault();
             DHCPEnabled = dhcp;
 
             IsEnabled = (bool)AdapterMO["NetEnabled"];
@@ -126,17 +126,13 @@ namespace CalmeRel.Wrappers
                 return false;
 
             // Set IP
-            var newIP = ConfigMO.GetMethodParameters("EnableStatic");
-            newIP["IPAddress"] = new[] { ipAddress };
-            newIP["SubnetMask"] = new[] { subnetMask };
+            var newIp = ConfigMO.GetMethodParameters("EnableStatic");
+            newIp["IPAddress"] = new[] { ipAddress };
+            newIp["SubnetMask"] = new[] { subnetMask };
 
-            var setIP = await Task.Run(() => ConfigMO.InvokeMethod("EnableStatic", newIP, null));
+            var setIp = await Task.Run(() => ConfigMO.InvokeMethod("EnableStatic", newIp, null));
 
-            uint setIpResult = (uint)setIP["ReturnValue"];
-            if (setIpResult == 0)
-                return true;
-
-            return false;
+            return (uint)setIp["ReturnValue"] == 0;
         }
 
         public async Task<bool> UnsetStaticIpAsync()
@@ -147,11 +143,7 @@ namespace CalmeRel.Wrappers
             // Unset IP
             var setIp = await Task.Run(() => ConfigMO.InvokeMethod("EnableDHCP", null, null));
 
-            uint setIpResult = (uint)setIp["ReturnValue"];
-            if (setIpResult == 0)
-                return true;
-
-            return false;
+            return (uint)setIp["ReturnValue"] == 0;
         }
 
         public async Task<bool> SetDnsAsync(string primaryDns = null, string secondaryDns = null)
