@@ -22,7 +22,7 @@ namespace CalmeRel.Views
 
         public event System.Action<LanguageDictionary> OnLanguageChanged;
 
-        private ObservableCollection<LanguageViewModel> LanguageItems = new ObservableCollection<LanguageViewModel>();
+        private ObservableCollection<LanguageViewModel> _languageItems = new ObservableCollection<LanguageViewModel>();
 
         /// <summary>
         /// When isFirstLoad is true, this dialog applies the chosen language itself. When false, it
@@ -50,9 +50,9 @@ namespace CalmeRel.Views
                 if (item.LanguageName == current.Value)
                     langVM.IsSelected = true;
 
-                LanguageItems.Add(langVM);
+                _languageItems.Add(langVM);
             }
-            LanguagePanel.ItemsSource = LanguageItems;
+            LanguagePanel.ItemsSource = _languageItems;
         }
 
         private void RadioLanguage_Click(object sender, RoutedEventArgs e)

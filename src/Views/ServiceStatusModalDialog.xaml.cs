@@ -18,7 +18,7 @@ namespace CalmeRel.Views
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         public String Message { get; set; }
         public ServiceInfo ServiceInfo { get; set; }
-        private List<Button> buttons = new List<Button>();
+        private List<Button> _buttons = new List<Button>();
 
         private DialogTypes _dialogType;
         public ServiceStatusModalDialog(ServiceInfo serviceInfo)
@@ -34,7 +34,7 @@ namespace CalmeRel.Views
             DataContext = this;
         }
 
-        private async void ModalDialog_Loaded(object sender, RoutedEventArgs e)
+        private void ModalDialog_Loaded(object sender, RoutedEventArgs e)
         {
            
         }

@@ -116,8 +116,6 @@ namespace CalmeRel.Views
 
             var updateUri = new Uri(this.SoftwareUpdate.Url);
             var updateFileName = Path.GetFileName(updateUri.LocalPath);
-            var setupFilePath = Path.Combine(destinationFolder, updateFileName);
-
             var downloadFilePath = Path.Combine(destinationFolder, updateFileName);
 
             if (File.Exists(downloadFilePath))
@@ -139,7 +137,7 @@ namespace CalmeRel.Views
             }
 
 
-            var startInfo = new System.Diagnostics.ProcessStartInfo { FileName = setupFilePath, Arguments = "/qb" };
+            var startInfo = new System.Diagnostics.ProcessStartInfo { FileName = downloadFilePath, Arguments = "/qb" };
             var setupProcess = new System.Diagnostics.Process { StartInfo = startInfo };
 
             setupProcess.Start();

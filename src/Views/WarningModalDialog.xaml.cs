@@ -18,7 +18,7 @@ namespace CalmeRel.Views
     {
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         public String Message { get; set; }
-        private List<Button> buttons = new List<Button>();
+        private List<Button> _buttons = new List<Button>();
 
         private DialogTypes _dialogType;
         public WarningModalDialog(DialogTypes dialogType, string title, string message)
@@ -51,12 +51,12 @@ namespace CalmeRel.Views
         {
             // Buttons must be added before Loaded; only this pass copies them into the panel. With
             // none added, a single dismiss button is supplied.
-            if (!this.buttons.Any())
+            if (!this._buttons.Any())
             {
                 this.AddButton(DialogButtonTypes.Secondary, "OkINoticed");
             }
 
-            foreach (var button in buttons)
+            foreach (var button in _buttons)
             {
                 PanelButtons.Children.Add(button);
             }
@@ -105,7 +105,7 @@ namespace CalmeRel.Views
             };
             button.Click += onClickedEventHandler;
 
-            buttons.Add(button);
+            _buttons.Add(button);
         }
 
         private void Viewer_PreviewMouseWheel(object sender, MouseWheelEventArgs e)

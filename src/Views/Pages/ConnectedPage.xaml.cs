@@ -252,7 +252,7 @@ public partial class ConnectedPage : UserControl, INotifyPropertyChanged, IDispo
         // On the first sample, previous is set to current so the first delta is 0 rather than the
         // adapter's lifetime total. For example, a first read of 1,000,000 bytes sent gives 0, and
         // a next read of 1,012,000 gives 12,000.
-        if (_previousReceivedBytes is null && _previousReceivedBytes is null)
+        if (_previousSentBytes is null && _previousReceivedBytes is null)
         {
             _previousSentBytes = networkStats.BytesSent;
             _previousReceivedBytes = networkStats.BytesReceived;

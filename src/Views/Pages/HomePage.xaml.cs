@@ -97,10 +97,10 @@ namespace CalmeRel.Views.Pages
 
         public HomePage()
         {
-            _connectionService = (App.ServiceProvider.GetService<Libraries.Services.IConnectionService>())!;
+            _connectionService = App.ServiceProvider.GetService<Libraries.Services.IConnectionService>()!;
 
-            _localSettingRepository = (App.ServiceProvider.GetService<Repositories.ILocalSettingRepository>())!;
-            _memoryCache = (App.ServiceProvider.GetService<IMemoryCache>())!;
+            _localSettingRepository = App.ServiceProvider.GetService<Repositories.ILocalSettingRepository>()!;
+            _memoryCache = App.ServiceProvider.GetService<IMemoryCache>()!;
 
             // These subscriptions keep the selected server and service shown on the page in step
             // with the connection service.

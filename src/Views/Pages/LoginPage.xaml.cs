@@ -66,7 +66,7 @@ namespace CalmeRel.Views.Pages
             await captchaModalDialog.ShowDialogAsync();
         }
 
-        private async void btnLogin_Click(object sender, RoutedEventArgs e)
+        private async void BtnLogin_Click(object sender, RoutedEventArgs e)
         {
             var username = TxtUsername.Text.Trim().ToLower();
             var password = TxtPassword.Password;
@@ -79,7 +79,7 @@ namespace CalmeRel.Views.Pages
         {
             // The username is trimmed, so a whitespace-only username counts as empty and no
             // request is made; the password is sent as typed.
-            if(username == String.Empty || password == string.Empty)
+            if(username == string.Empty || password == string.Empty)
             {
                 WarningModalDialog dialog = new WarningModalDialog(DialogTypes.Warning, "Warning", "EnterUsernamePassword");
                 await dialog.ShowDialogAsync();
@@ -87,7 +87,7 @@ namespace CalmeRel.Views.Pages
             }
             // Disabling the whole panel prevents a second click from starting a parallel login
             // while the request is pending.
-            FrameworkElementExtensions.Disable(PanelContent);
+            PanelContent.Disable();
             this.Cursor = System.Windows.Input.Cursors.AppStarting;
             OpacityAnimation.AnimateOpacity(BtnLoginText, 1, 0, 300);
             OpacityAnimation.AnimateOpacity(BtnLoginLoading, 0, 1, 300);
@@ -102,7 +102,7 @@ namespace CalmeRel.Views.Pages
 
             // The busy state is cleared before any branch on the result, so the error dialogs and
             // every status branch start with the panel usable again.
-            FrameworkElementExtensions.Enable(PanelContent);
+            PanelContent.Enable();
             this.Cursor = System.Windows.Input.Cursors.Arrow;
             OpacityAnimation.AnimateOpacity(BtnLoginText, 0, 1, 300);
             OpacityAnimation.AnimateOpacity(BtnLoginLoading, 1, 0, 300);
@@ -193,7 +193,7 @@ namespace CalmeRel.Views.Pages
             }
         }
 
-        private void _networkManagerService_OnInternetNetworkDisconnected(Models.Network obj)
+        private void NetworkManagerService_OnInternetNetworkDisconnected(Models.Network obj)
         {
             
         }
@@ -241,7 +241,7 @@ namespace CalmeRel.Views.Pages
                 Duration = TimeSpan.FromMilliseconds(300),
                 EasingFunction = new SineEase()
             };
-            TxtPasswordPlaceHolder.BeginAnimation(FrameworkElement.MarginProperty, animation);
+            TxtPasswordPlaceholder.BeginAnimation(FrameworkElement.MarginProperty, animation);
         }
 
         private void TxtPassword_LostFocus(object sender, RoutedEventArgs e)
@@ -254,20 +254,20 @@ namespace CalmeRel.Views.Pages
                 Duration = TimeSpan.FromMilliseconds(300),
                 EasingFunction = new SineEase()
             };
-            TxtPasswordPlaceHolder.BeginAnimation(FrameworkElement.MarginProperty, animation);
+            TxtPasswordPlaceholder.BeginAnimation(FrameworkElement.MarginProperty, animation);
         }
 
         private void TxtPassword_Loaded(object sender, RoutedEventArgs e)
         {
             if (TxtPassword.Password != string.Empty)
             {
-                TxtPasswordPlaceHolder.Margin = new Thickness { Top = -55, Left = -50 };
+                TxtPasswordPlaceholder.Margin = new Thickness { Top = -55, Left = -50 };
             }
         }
 
         private async void BtnFreeTrialAccount_Click(object sender, RoutedEventArgs e)
         {
-            FrameworkElementExtensions.Disable(PanelContent);
+            PanelContent.Disable();
             this.Cursor = System.Windows.Input.Cursors.AppStarting;
             OpacityAnimation.AnimateOpacity(BtnFreeTrialAccountText, 1, 0, 300);
             OpacityAnimation.AnimateOpacity(BtnFreeTrialAccountLoading, 0, 1, 300);
@@ -278,7 +278,7 @@ namespace CalmeRel.Views.Pages
             // re-enabled, whatever the outcome.
             await Task.Delay(1000);
 
-            FrameworkElementExtensions.Enable(PanelContent);
+            PanelContent.Enable();
             this.Cursor = System.Windows.Input.Cursors.Arrow;
             OpacityAnimation.AnimateOpacity(BtnFreeTrialAccountText, 0, 1, 300);
             OpacityAnimation.AnimateOpacity(BtnFreeTrialAccountLoading, 1, 0, 300);
@@ -356,7 +356,7 @@ namespace CalmeRel.Views.Pages
             TxtPassword.Foreground = Brushes.Transparent;
             TxtPassword.IsHitTestVisible = false;
             TxtShowPassword.Text = TxtPassword.Password;
-            FrameworkElementExtensions.Visible(TxtShowPassword);
+            TxtShowPassword.Visible();
         }
 
         private void CheckShowPassword_Unchecked(object sender, RoutedEventArgs e)
@@ -365,7 +365,7 @@ namespace CalmeRel.Views.Pages
             // "ColorPrimary" resource.
             TxtPassword.SetResourceReference(Control.ForegroundProperty, "ColorPrimary");
             TxtPassword.IsHitTestVisible = true;
-            FrameworkElementExtensions.Hidden(TxtShowPassword);
+            TxtShowPassword.Hidden();
             TxtPassword.Focus();
         }
 

@@ -36,10 +36,10 @@ namespace CalmeRel.Views.Pages
             _messagesPage = messagesPage;
             Message = messageViewModel;
             InitializeComponent();
-            var markdownPipeline = new Markdig.MarkdownPipelineBuilder();
-            markdownPipeline.DocumentProcessed += PipeLine_DocumentProcessed; // xaml is initialized before pipeline so it won't be able to access this particular event listener
+            var pipelineBuilder = new Markdig.MarkdownPipelineBuilder();
+            pipelineBuilder.DocumentProcessed += PipelineBuilder_DocumentProcessed; // xaml is initialized before pipeline so it won't be able to access this particular event listener
             
-            Viewer.Pipeline = markdownPipeline
+            Viewer.Pipeline = pipelineBuilder
                 .UseSupportedExtensions() // this doesn't use advanced extensions which includes incompatible features with the viewer like code blocks and math expressions for now
                 .UseSoftlineBreakAsHardlineBreak() //https://github.com/xoofx/markdig#activate-hard-links-for-newlines-linebreak-softlinebreak
                 .Build();
@@ -47,7 +47,7 @@ namespace CalmeRel.Views.Pages
             this.DataContext = this;
         }
 
-        private void PipeLine_DocumentProcessed(MarkdownDocument document)
+        private void PipelineBuilder_DocumentProcessed(MarkdownDocument document)
         {
         }
 

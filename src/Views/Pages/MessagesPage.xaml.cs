@@ -41,7 +41,7 @@ namespace CalmeRel.Views.Pages
 
         public bool HasAnyMessages => MessagesCount >= 1;
 
-        private bool isFirstLoad = true;
+        private bool _isFirstLoad = true;
 
         public MessagesPage()
         {
@@ -158,8 +158,8 @@ namespace CalmeRel.Views.Pages
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            isFirstLoad = false;
-            if (!isFirstLoad)
+            _isFirstLoad = false;
+            if (!_isFirstLoad)
                 ReInitialize();
         }
     }

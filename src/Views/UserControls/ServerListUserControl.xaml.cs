@@ -60,7 +60,7 @@ namespace CalmeRel.Views.UserControls
         }
         string _searchText = string.Empty;
 
-        bool filterFavorites = false;
+        private bool _filterFavorites;
         public ServerListUserControl(ServerModalDialog serverModalDialog)
         {
             _serverModalDialog = serverModalDialog;
@@ -166,7 +166,7 @@ namespace CalmeRel.Views.UserControls
                     // Collapsing every location stops a stale expanded group from staying open
                     // after its contents change.
                     location.IsExpanded = false;
-                    location.FilterServers(searchText, filterTagsSelected, filterFavorites);
+                    location.FilterServers(searchText, filterTagsSelected, _filterFavorites);
                 }
             }
 
@@ -181,7 +181,7 @@ namespace CalmeRel.Views.UserControls
             // matches.
             var filtered = _locations.AsQueryable().Where(predicate).Where(l => l.Servers.Count > 0);
 
-            if (filterFavorites) {
+            if (_filterFavorites) {
                 filtered = filtered.Where(l => l.Servers.Any(s => s.IsFavorited));
             }
 
@@ -204,14 +204,14 @@ namespace CalmeRel.Views.UserControls
 
 		private void RadioAllServers_Checked(object sender, RoutedEventArgs e)
 		{
-            filterFavorites = false;
+            _filterFavorites = false;
             MoveCurrentTabIndicatorTo(sender as RadioButton);
             ApplyFilters();
         }
 
 		private void RadioFavorites_Checked(object sender, RoutedEventArgs e)
 		{
-            filterFavorites = true;
+            _filterFavorites = true;
 			MoveCurrentTabIndicatorTo(sender as RadioButton);
 			ApplyFilters();
 		}
